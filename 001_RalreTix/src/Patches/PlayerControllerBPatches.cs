@@ -329,7 +329,7 @@ namespace RalreTix.Patches
 
         [HarmonyPatch(typeof(PlayerControllerB), nameof(PlayerControllerB.LateUpdate))]
         [HarmonyTranspiler]
-        public static IEnumerable<CodeInstruction> PlayerControllerB_Trans_LateUpdate_SetOverride(IEnumerable<CodeInstruction> instructions)
+        public static IEnumerable<CodeInstruction> PlayerControllerB_Trans_LateUpdate_SetOverride(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
         {
             List<CodeInstruction> matcher = new List<CodeInstruction>(instructions);
 
@@ -352,7 +352,7 @@ namespace RalreTix.Patches
                 return matcher;
             }
 
-            Label label = new Label();
+            Label label = generator.DefineLabel();
             // The label goes on the original Ldarg_0 of the physicsParent store, so the Brfalse_S
             // below skips straight to the unmodified assignment.
             matcher[matchIndex].labels.Add(label);

@@ -49,7 +49,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio1))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio1' for 'PlayAudioAnimationEvent'");
@@ -73,7 +73,7 @@ namespace ElteRel.Patches
 			// first instruction, which ends up just after the inserted guard. If it were attached
 			// after the insert, the branch would point at the guard itself. codes[0] also assumes
 			// the original body has at least one instruction.
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			// Brtrue jumps into the untouched original body when the check passes. Otherwise Ret
 			// leaves immediately. A bare Ret with an empty stack is only valid because the patched
@@ -102,7 +102,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio1RandomClip))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1RandomClip(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1RandomClip(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio1RandomClip' for 'PlayAudioAnimationEvent'");
@@ -122,7 +122,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			// Here the second argument is a literal null rather than a field. With checkArray set
 			// to true, that slot is never read.
@@ -150,7 +150,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio2RandomClip))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio2RandomClip(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio2RandomClip(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio2RandomClip' for 'PlayAudioAnimationEvent'");
@@ -170,7 +170,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -195,7 +195,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudioB1))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudioB1(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudioB1(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudioB1' for 'PlayAudioAnimationEvent'");
@@ -215,7 +215,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -239,7 +239,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio1Oneshot))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1Oneshot(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1Oneshot(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio1Oneshot' for 'PlayAudioAnimationEvent'");
@@ -259,7 +259,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -284,7 +284,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio2))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio2(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio2(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio2' for 'PlayAudioAnimationEvent'");
@@ -304,7 +304,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -328,7 +328,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudioB2))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudioB2(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudioB2(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudioB2' for 'PlayAudioAnimationEvent'");
@@ -348,7 +348,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -373,7 +373,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio2Oneshot))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio2Oneshot(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio2Oneshot(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio2Oneshot' for 'PlayAudioAnimationEvent'");
@@ -394,7 +394,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -419,7 +419,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio3Oneshot))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio3Oneshot(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio3Oneshot(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio3Oneshot' for 'PlayAudioAnimationEvent'");
@@ -439,7 +439,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -465,7 +465,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.StopAudio))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_StopAudio(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_StopAudio(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'StopAudio' for 'PlayAudioAnimationEvent'");
@@ -487,7 +487,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			// audioToPlay is loaded twice. The first load becomes the audio argument. The second
 			// load is consumed by get_clip, which leaves the clip on the stack as the audioToPlay
@@ -516,7 +516,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PauseAudio))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PauseAudio(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PauseAudio(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PauseAudio' for 'PlayAudioAnimationEvent'");
@@ -536,7 +536,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -562,7 +562,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio1DefaultClip))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1DefaultClip(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1DefaultClip(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio1DefaultClip' for 'PlayAudioAnimationEvent'");
@@ -582,7 +582,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{
@@ -608,7 +608,7 @@ namespace ElteRel.Patches
 		/// </summary>
 		[HarmonyPatch(typeof(PlayAudioAnimationEvent), nameof(PlayAudioAnimationEvent.PlayAudio1DefaultClipIfNotPlaying))]
 		[HarmonyTranspiler]
-		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1DefaultClipIfNotPlaying(IEnumerable<CodeInstruction> instructions)
+		public static IEnumerable<CodeInstruction> PlayAudioAnimationEvent_Trans_PlayAudio1DefaultClipIfNotPlaying(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
 		{
 			List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 			Plugin.LogDebug("Attempting to transpile 'PlayAudio1DefaultClipIfNotPlaying' for 'PlayAudioAnimationEvent'");
@@ -628,7 +628,7 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = new Label();
+			Label returnLabel = generator.DefineLabel();
 			codes[0].labels.Add(returnLabel);
 			codes.InsertRange(0, new[]
 			{

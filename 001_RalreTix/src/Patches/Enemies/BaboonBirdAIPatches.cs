@@ -17,7 +17,7 @@ public static class BaboonBirdAIPatches
 
     [HarmonyPatch(typeof(BaboonBirdAI), nameof(BaboonBirdAI.OnCollideWithPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> BaboonBirdAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> BaboonBirdAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         List<CodeInstruction> code = new List<CodeInstruction>(instructions);
         Plugin.LogDebug($"Attempting to transpile 'OnCollideWithPlayer' for 'BaboonBirdAI'");
@@ -42,7 +42,7 @@ public static class BaboonBirdAIPatches
         // Skip past the call and stloc.1 so the check runs once local 1 holds the collision
         // result.
         startLoc += 2;
-        Label continueLabel = new Label();
+        Label continueLabel = generator.DefineLabel();
         // The label stays on the original next instruction, which after insertion follows the Ret,
         // so a false check resumes the method as before.
         code[startLoc].labels.Add(continueLabel);

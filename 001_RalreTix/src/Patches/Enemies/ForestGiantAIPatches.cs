@@ -19,7 +19,7 @@ public static class ForestGiantAIPatches
 
     [HarmonyPatch(typeof(ForestGiantAI), nameof(ForestGiantAI.AnimationEventA))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> ForestGiantAI_Trans_AnimationEventA(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> ForestGiantAI_Trans_AnimationEventA(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -49,7 +49,7 @@ public static class ForestGiantAIPatches
         // instruction that follows the store.
         receiveHitMatch += 2;
 
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         // The label is attached before InsertRange. After the insert it still marks that original
         // instruction, which then sits directly after the inserted block.
         codes[receiveHitMatch].labels.Add(jumpLabel);
@@ -74,7 +74,7 @@ public static class ForestGiantAIPatches
 
     [HarmonyPatch(typeof(ForestGiantAI), nameof(ForestGiantAI.OnCollideWithPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> ForestGiantAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> ForestGiantAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -101,7 +101,7 @@ public static class ForestGiantAIPatches
         // Step past the Call and Stloc_0 so that local 0 holds the collision result before it is
         // read.
         receiveHitMatch += 2;
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         // Once the block is inserted, this label marks the original code that follows it. An
         // unprotected player falls through to the normal collision handling.
         codes[receiveHitMatch].labels.Add(jumpLabel);

@@ -48,7 +48,7 @@ public static class GiantKiwiAIPatches
             return codes;
         }
         
-        // The label is made by the generator here, whereas the other patches use new Label().
+        // The label is made by the generator, so it is defined in the patched method.
         var jumpLabel = generator.DefineLabel();
 
         // Insert right after the Bge_Un, which is the path where the distance was under 10.
@@ -76,7 +76,7 @@ public static class GiantKiwiAIPatches
     /// </summary>
     [HarmonyPatch(typeof(GiantKiwiAI), nameof(GiantKiwiAI.OnCollideWithPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> GiantKiwiAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> GiantKiwiAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -102,7 +102,7 @@ public static class GiantKiwiAIPatches
         // Step past the Call and Stloc_0 so the check runs after local 0 holds the collision
         // result.
         receiveHitMatch += 2;
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         codes[receiveHitMatch].labels.Add(jumpLabel);
 
         // For a protected player, timeSinceHittingPlayer is set to 0.2 and the method returns. An

@@ -15,7 +15,7 @@ public static class MaskedPlayerEnemyPatches
     /// </summary>
     [HarmonyPatch(typeof(MaskedPlayerEnemy), nameof(MaskedPlayerEnemy.OnCollideWithPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> MaskedPlayerEnemy_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> MaskedPlayerEnemy_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -41,7 +41,7 @@ public static class MaskedPlayerEnemyPatches
 
         // Advance past the Call and Stloc_0 so the injected code can read local 0.
         receiveHitMatch += 2;
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         // This label becomes the fall-through target after insertion, which is the original
         // instruction following the store.
         codes[receiveHitMatch].labels.Add(jumpLabel);

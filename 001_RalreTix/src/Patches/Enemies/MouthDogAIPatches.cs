@@ -14,7 +14,7 @@ public static class MouthDogAIPatches
     /// </summary>
     [HarmonyPatch(typeof(MouthDogAI), nameof(MouthDogAI.OnCollideWithPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> MouthDogAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> MouthDogAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -41,7 +41,7 @@ public static class MouthDogAIPatches
         // Step past both matched instructions so the check runs once local 0 is set.
         receiveHitMatch += 2;
 
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         // The label marks the original continuation, which sits after the injected block once it
         // is inserted.
         codes[receiveHitMatch].labels.Add(jumpLabel);

@@ -14,7 +14,7 @@ public static class PumaAIPatches
     /// </summary>
     [HarmonyPatch(typeof(PumaAI), nameof(PumaAI.OnCollideWithPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> PumaAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> PumaAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -41,7 +41,7 @@ public static class PumaAIPatches
         // Add 2 to move past the Call and Stloc_0 pair.
         receiveHitMatch += 2;
 
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         // Once the block is inserted, this label marks the original continuation so an unprotected
         // player falls through.
         codes[receiveHitMatch].labels.Add(jumpLabel);

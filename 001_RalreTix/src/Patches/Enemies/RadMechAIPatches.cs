@@ -14,7 +14,7 @@ public static class RadMechAIPatches
     /// </summary>
     [HarmonyPatch(typeof(RadMechAI), nameof(RadMechAI.OnCollideWithPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> RadMechAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> RadMechAI_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -41,7 +41,7 @@ public static class RadMechAIPatches
         // Move past the two matched instructions so local 0 is already written.
         receiveHitMatch += 2;
 
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         // The label marks the original instruction that follows the store. Unprotected players
         // continue there.
         codes[receiveHitMatch].labels.Add(jumpLabel);

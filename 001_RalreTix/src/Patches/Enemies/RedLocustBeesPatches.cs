@@ -14,7 +14,7 @@ public static class RedLocustBeesPatches
     /// </summary>
     [HarmonyPatch(typeof(RedLocustBees), nameof(RedLocustBees.OnCollideWithPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> RedLocustBees_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> RedLocustBees_Trans_OnCollideWithPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -41,7 +41,7 @@ public static class RedLocustBeesPatches
         // Advance 2 so the injected code runs after the result is stored.
         receiveHitMatch += 2;
 
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         // After insertion, this label marks the original continuation for players who are not
         // protected.
         codes[receiveHitMatch].labels.Add(jumpLabel);

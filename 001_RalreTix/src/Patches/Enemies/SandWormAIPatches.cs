@@ -15,7 +15,7 @@ public static class SandWormAIPatches
     /// </summary>
     [HarmonyPatch(typeof(SandWormAI), nameof(SandWormAI.EatPlayer))]
     [HarmonyTranspiler]
-    public static IEnumerable<CodeInstruction> SandWormAI_Trans_EatPlayer(IEnumerable<CodeInstruction> instructions)
+    public static IEnumerable<CodeInstruction> SandWormAI_Trans_EatPlayer(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
     {
         var codes = new List<CodeInstruction>(instructions);
 
@@ -23,7 +23,7 @@ public static class SandWormAIPatches
 
         var isPlayerProtectedByVehicle = Method(typeof(RalreTix.Utils.Utilities), nameof(RalreTix.Utils.Utilities.IsPlayerProtectedByVehicle));
 
-        var jumpLabel = new Label();
+        var jumpLabel = generator.DefineLabel();
         // The label goes on the original first instruction. After the insert, the not-protected
         // branch continues into the unchanged body.
         codes[0].labels.Add(jumpLabel);

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using RalreTix.Components;
+using RalreTix.Scripts;
 using UnityEngine;
 using UnityEngine.AI;
 
@@ -20,4 +22,8 @@ public interface IPlayerManager
     public GameObject CenterOfMass { get; set; }
     public Rigidbody Rigidbody { get; set; }
     public List<EntranceTeleport> InteriorEntrances { get; set; }
+    public ExtendedPlayerZone CurrentPlayerZone { get; set; }
+    public ExtendedPlayerZone SyncedPlayerZone { get; set; }
+    public float SyncedLookInput { get; set; }
+    public float SyncedLookInputTimer { get; set; }
 }

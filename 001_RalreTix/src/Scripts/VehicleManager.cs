@@ -1,4 +1,5 @@
 using GameNetcodeStuff;
+using RalreTix.Components;
 using RalreTix.Interfaces;
 using Unity.Netcode;
 using UnityEngine;

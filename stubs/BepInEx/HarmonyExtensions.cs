@@ -1,0 +1,11 @@
+// Stand-in for the two calls that BepInEx's HarmonyX adds to Harmony, handed on to Lib.Harmony.
+using System;
+
+namespace HarmonyLib
+{
+    public static class HarmonyExtensions
+    {
+        public static void PatchAll(this Harmony harmony, Type type) => harmony.CreateClassProcessor(type).Patch();
+        public static void UnpatchSelf(this Harmony harmony) => harmony.UnpatchAll(harmony.Id);
+    }
+}

@@ -56,6 +56,8 @@ namespace GameNetcodeStuff
         public bool wasUnderwaterLastFrame;
         public bool voiceMuffledByEnemy;
         public RaycastHit hit;
+        public InteractTrigger hoveringOverTrigger;
+        public string cursorTip = "";
         public float fallValue;
 
         public void ResetFallGravity() => fallValue = 0f;

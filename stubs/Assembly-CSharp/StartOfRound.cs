@@ -13,20 +13,47 @@ public class StartOfRound : NetworkBehaviour
     public RuntimeAnimatorController otherClientsAnimatorController;
     public Animator currentPlanetAnimator;
     public bool beganLoadingNewLevel;
+    public int playersLoaded;
     public int collidersAndRoomMask;
     public Camera overrideSpectateCamera;
 
     public void Awake() => Instance = this;
 
-    public void Start() { }
+    /// <summary>The round's start: the players' voices get their effects.</summary>
+    public void Start() => UpdatePlayerVoiceEffects();
 
-    public void EndOfGameClientRpc(int bodiesInsured, int daysPlayersSurvived, int connectedPlayersOnServer, int scrapCollectedOnServer) { }
+    /// <summary>The round's end: the players are back from the facility and the outside music stops.</summary>
+    public void EndOfGameClientRpc(int bodiesInsured, int daysPlayersSurvived, int connectedPlayersOnServer, int scrapCollectedOnServer)
+    {
+        foreach (var player in allPlayerScripts) if (player != null) player.isInsideFactory = false;
+        SoundManager.Instance.playingOutsideMusic = false;
+    }
 
-    public void ResetPlayersLoadedValueClientRpc(bool landingShip = false) { }
+    /// <summary>No player has loaded the next level yet; the planet shows the ship landing.</summary>
+    public void ResetPlayersLoadedValueClientRpc(bool landingShip = false)
+    {
+        playersLoaded = 0;
+        if (currentPlanetAnimator != null) currentPlanetAnimator.SetBool("landing", landingShip);
+    }
 
-    public void RefreshPlayerVoicePlaybackObjects() { }
+    /// <summary>Points each player at the voice playback object under it.</summary>
+    public void RefreshPlayerVoicePlaybackObjects()
+    {
+        foreach (var player in allPlayerScripts)
+            if (player != null) player.currentVoiceChatIngameSettings = player.GetComponentInChildren<PlayerVoiceIngameSettings>();
+    }
 
-    public void UpdatePlayerVoiceEffects() { }
+    /// <summary>Muffles the voice of each player who is underwater or muffled by an enemy.</summary>
+    public void UpdatePlayerVoiceEffects()
+    {
+        foreach (var player in allPlayerScripts)
+        {
+            var occlude = player?.currentVoiceChatIngameSettings?.voiceAudio?.GetComponent<OccludeAudio>();
+            if (occlude == null) continue;
+            occlude.overridingLowPass = player.isUnderwater || player.voiceMuffledByEnemy;
+            if (occlude.overridingLowPass) occlude.lowPassOverride = 600f;
+        }
+    }
 }
 
 public class AllItemsList : ScriptableObject

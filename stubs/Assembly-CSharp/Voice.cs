@@ -13,7 +13,12 @@ public class AudioReverbTrigger : NetworkBehaviour
 
 public class QuicksandTrigger : MonoBehaviour
 {
-    public void OnExit(Collider other) { }
+    /// <summary>A player leaving lets go of this trigger's water.</summary>
+    public void OnExit(Collider other)
+    {
+        var player = other.GetComponent<PlayerControllerB>();
+        if (player != null && player.underwaterCollider != null && player.underwaterCollider.gameObject == gameObject) player.underwaterCollider = null;
+    }
 }
 
 public class OccludeAudio : MonoBehaviour

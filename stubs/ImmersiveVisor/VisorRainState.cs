@@ -13,7 +13,7 @@ namespace Woecust.ImmersiveVisor
         public bool LineCastForCeiling()
         {
             var head = GameNetworkManager.Instance.localPlayerController.gameplayCamera.transform.position;
-            return Physics.Linecast(head, head + Vector3.up * 20f, StartOfRound.Instance.collidersAndRoomMask, QueryTriggerInteraction.Ignore);
+            return Physics.Linecast(head, head + Vector3.up * 20f, ~0, QueryTriggerInteraction.Ignore);
         }
     }
 }

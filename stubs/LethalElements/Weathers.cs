@@ -12,15 +12,16 @@ namespace VoxxWeatherPlugin
 
 namespace VoxxWeatherPlugin.Utils
 {
+    /// <summary>The local player's temperature, on its object.</summary>
     public class PlayerEffectsManager : MonoBehaviour
     {
         public static bool isInColdZone;
         public static bool isInHeatZone;
         public static float heatTransferRate = 1f;
-        public static float temperature;
+        public float temperature;
 
         /// <summary>Moves the player's temperature by the delta, at the current heat transfer rate.</summary>
-        public static void SetPlayerTemperature(float temperatureDelta) => temperature += temperatureDelta * heatTransferRate;
+        public void SetPlayerTemperature(float temperatureDelta) => temperature += temperatureDelta * heatTransferRate;
     }
 }
 
@@ -32,17 +33,18 @@ namespace VoxxWeatherPlugin.Weathers
         public bool isLocalPlayerInWind;
         public Vector3 windDirection;
         public float windForce;
-        public bool isColdZone = true;
 
-        /// <summary>Blows the local player with the wind while it stands in it.</summary>
+        /// <summary>Blows the local player with the wind while it stands in it outdoors, then sets its cold zone state.</summary>
         public void Update()
         {
             var localPlayer = GameNetworkManager.Instance.localPlayerController;
-            isPlayerInBlizzard = isLocalPlayerInWind && !localPlayer.isInHangarShipRoom && !localPlayer.isInsideFactory;
+            isPlayerInBlizzard = isLocalPlayerInWind && !localPlayer.isInHangarShipRoom && !localPlayer.isInsideFactory && !localPlayer.isPlayerDead;
             if (isPlayerInBlizzard) localPlayer.externalForces += windDirection * windForce;
+            SetColdZoneState();
         }
 
-        public void SetColdZoneState() => PlayerEffectsManager.isInColdZone = isColdZone && !GameNetworkManager.Instance.localPlayerController.isInHangarShipRoom;
+        /// <summary>The local player is in the cold zone while it is in the blizzard.</summary>
+        public void SetColdZoneState() => PlayerEffectsManager.isInColdZone = isPlayerInBlizzard;
     }
 
     public class HeatwaveWeather : MonoBehaviour
@@ -59,16 +61,15 @@ namespace VoxxWeatherPlugin.Patches
     public static class HeatwavePatches
     {
         /// <summary>Heating stops for a player who is dead or in the ship.</summary>
-        public static bool CheckConditionsForHeatingStop(PlayerControllerB playerController)
-        {
-            return playerController.isPlayerDead || playerController.isInHangarShipRoom;
-        }
+        public static bool CheckConditionsForHeatingStop(PlayerControllerB playerController) =>
+            playerController.isPlayerDead | playerController.isInHangarShipRoom;
 
         /// <summary>Heats the player while it stands in a heat zone.</summary>
         public static void HeatStrokePatchLatePostfix(PlayerControllerB playerController)
         {
             if (!PlayerEffectsManager.isInHeatZone) return;
-            if (!CheckConditionsForHeatingStop(playerController)) PlayerEffectsManager.SetPlayerTemperature(Time.deltaTime);
+            if (!CheckConditionsForHeatingStop(playerController) && playerController.TryGetComponent(out PlayerEffectsManager effects))
+                effects.SetPlayerTemperature(Time.deltaTime);
         }
 
         /// <summary>Heating pauses while the player is inside the factory.</summary>

@@ -60,7 +60,7 @@ namespace VoxxWeatherPlugin.Patches
 {
     public static class HeatwavePatches
     {
-        /// <summary>Heating stops for a player who is dead or in the ship.</summary>
+        /// <summary>Heating stops for a player who is dead or in the ship (both read, so the answer leaves through one return).</summary>
         public static bool CheckConditionsForHeatingStop(PlayerControllerB playerController) =>
             playerController.isPlayerDead | playerController.isInHangarShipRoom;
 

@@ -54,15 +54,16 @@ public static class ForestGiantAIPatches
         // instruction, which then sits directly after the inserted block.
         codes[receiveHitMatch].labels.Add(jumpLabel);
 
-        // Passes the giant (arg 0) and the player from local 0 to IsPlayerProtectedByVehicle, then
-        // branches on the result.
+        // Passes the giant (arg 0) and the player from local 0 to IsPlayerProtectedByVehicle, and
+        // returns for a protected player, so it is not grabbed.
         codes.InsertRange(
             receiveHitMatch,
             [
                 new CodeInstruction(OpCodes.Ldarg_0),
                 new CodeInstruction(OpCodes.Ldloc_0),
                 new CodeInstruction(OpCodes.Call, isPlayerProtectedByTruck),
-                new CodeInstruction(OpCodes.Brtrue, jumpLabel)
+                new CodeInstruction(OpCodes.Brfalse, jumpLabel),
+                new CodeInstruction(OpCodes.Ret)
             ]);
 
         return codes;

@@ -25,8 +25,13 @@ public static class Host
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static void StartGame()
     {
-        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        // The host is the server, listening for clients.
+        var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        network.IsServer = network.IsListening = true;
         new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>();
+        new GameObject("HUDManager").AddComponent<HUDManager>();
+        // GameNetworkManager starts in the first frame, before the ship's round manager wakes.
+        Frame.Step(0.02f);
         new GameObject("StartOfRound").AddComponent<StartOfRound>();
         for (var i = 0; i < 5; i++) Frame.Step(0.02f);
     }

@@ -10,10 +10,11 @@ public class HUDManager : NetworkBehaviour
 {
     public static HUDManager Instance { get; private set; }
     public bool increaseHelmetCondensation;
+    public string[] controlTips = new string[0];
 
     private void Awake() => Instance = this;
 
-    public void ClearControlTips() { }
+    public void ClearControlTips() => controlTips = new string[0];
 
     public void HelmetCondensationDrops() { }
 }

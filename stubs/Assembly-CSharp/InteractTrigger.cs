@@ -29,19 +29,81 @@ public class InteractTrigger : NetworkBehaviour
     public PlayerControllerB playerScriptInSpecialAnimation;
     public int playerUsingId = -1;
 
-    public void Interact(Transform playerTransform) { }
+    public void Interact(Transform playerTransform)
+    {
+        var player = playerTransform.GetComponent<PlayerControllerB>();
+        player.ResetFallGravity();
+        if (!specialCharacterAnimation)
+        {
+            onInteract.Invoke(player);
+            return;
+        }
+        onInteractEarly.Invoke(player);
+        SetPlayerInAnimation(player, (int)player.playerClientId);
+    }
 
-    public void StopSpecialAnimation() { }
+    /// <summary>Ends the locked player's special animation and frees the trigger.</summary>
+    public void StopSpecialAnimation()
+    {
+        if (!lockedPlayer) return;
+        var player = lockedPlayer.GetComponent<PlayerControllerB>();
+        if (player.isHoldingObject)
+            player.currentlyHeldObjectServer.SetControlTipsForItem();
+        isPlayingSpecialAnimation = false;
+        lockedPlayer = null;
+        ClearPlayer(player);
+    }
 
-    public void StopUsingClientRpc(int playerUsing) { }
+    /// <summary>Another client's player stopped using the trigger.</summary>
+    public void StopUsingClientRpc(int playerUsing)
+    {
+        var player = StartOfRound.Instance.allPlayerScripts[playerUsing];
+        player.inVehicleAnimation = false;
+        isPlayingSpecialAnimation = false;
+        lockedPlayer = null;
+        playerScriptInSpecialAnimation = null;
+        ClearPlayer(player);
+    }
 
-    public void UpdateUsedByPlayerClientRpc(int playerNum) { }
+    /// <summary>Another client's player started using the trigger.</summary>
+    public void UpdateUsedByPlayerClientRpc(int playerNum)
+    {
+        onInteractEarlyOtherClients.Invoke(StartOfRound.Instance.allPlayerScripts[playerNum]);
+        SetPlayerInAnimation(StartOfRound.Instance.allPlayerScripts[playerNum], playerNum);
+    }
 
-    public void CancelLadderAnimation() { }
+    public void CancelLadderAnimation()
+    {
+        StopAllCoroutines();
+        StopSpecialAnimation();
+    }
 
     public IEnumerator isSpecialAnimationPlayingTimer(int playerNum)
     {
         yield return new WaitForSeconds(animationWaitTime);
         StopSpecialAnimation();
+    }
+
+    private void SetPlayerInAnimation(PlayerControllerB player, int playerNum)
+    {
+        if (overridePlayerParent) player.overridePhysicsParent = overridePlayerParent;
+        isPlayingSpecialAnimation = true;
+        lockedPlayer = player.thisPlayerBody;
+        playerScriptInSpecialAnimation = player;
+        playerUsingId = playerNum;
+        if (setVehicleAnimation) player.inVehicleAnimation = true;
+        if (hidePlayerItem && player.currentlyHeldObjectServer) player.currentlyHeldObjectServer.EnableItemMeshes(false);
+        player.inSpecialInteractAnimation = true;
+        player.currentTriggerInAnimationWith = this;
+        if (!stopAnimationManually) StartCoroutine(isSpecialAnimationPlayingTimer(playerNum));
+    }
+
+    private void ClearPlayer(PlayerControllerB player)
+    {
+        if (hidePlayerItem && player.currentlyHeldObjectServer) player.currentlyHeldObjectServer.EnableItemMeshes(true);
+        player.inSpecialInteractAnimation = false;
+        player.currentTriggerInAnimationWith = null;
+        player.inVehicleAnimation = false;
+        player.clampLooking = false;
     }
 }

@@ -8,9 +8,12 @@ using UnityEngine.Audio;
 
 public class GrabbableObject : NetworkBehaviour
 {
-    public void SetControlTipsForItem() { }
+    public string[] toolTips = new string[0];
+    public bool meshesEnabled = true;
 
-    public void EnableItemMeshes(bool enable) { }
+    public void SetControlTipsForItem() => HUDManager.Instance.controlTips = toolTips;
+
+    public void EnableItemMeshes(bool enable) => meshesEnabled = enable;
 }
 
 public class ScanNodeProperties : MonoBehaviour { }

@@ -22,7 +22,14 @@ namespace UnityEngine
 
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 
-        internal Component Clone() => (Component)MemberwiseClone();
+        /// <summary>A copy is a new component: not yet started, and running none of the original's coroutines.</summary>
+        internal Component Clone()
+        {
+            var copy = (Component)MemberwiseClone();
+            if (copy is Behaviour behaviour) behaviour.started = false;
+            if (copy is MonoBehaviour mono) mono.coroutines = new List<Coroutine>();
+            return copy;
+        }
 
         internal virtual void DestroyComponent()
         {
@@ -54,7 +61,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+        internal List<Coroutine> coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

@@ -2,6 +2,7 @@ using CruiserImproved;
 using CruiserImproved.Patches;
 using HarmonyLib;
 using ElteRel.Utils;
+using GameNetcodeStuff;
 using System.Reflection;
 
 namespace ElteRel.UnPatches
@@ -20,8 +21,8 @@ namespace ElteRel.UnPatches
                 return;
             }
 
-            // Only patches registered under CruiserImproved's Harmony id are removed.
-            harmony.Unpatch(method, HarmonyPatchType.All, CompatibilityUtils.GUID_CRUISER_IMPROVED);
+            // Only this postfix is removed from the method it patches; CruiserImproved's other patches stay.
+            harmony.Unpatch(AccessTools.Method(typeof(PlayerControllerB), "PlaceGrabbableObject"), method);
         }
     }
 }

@@ -64,6 +64,48 @@ public class ElteRelTests
     }
 
     [Fact]
+    public void FixesWithoutRalreTix() => GameRoot.RunScenario(FixesScenario, "ElteRel");
+
+    private static void FixesScenario()
+    {
+        var local = Scene.Player(0, true);
+        var other = Scene.Player(1, false);
+        var wolf = Scene.Make("Wolf").AddComponent<BushWolfEnemy>();
+        wolf.dragging = local.inSpecialInteractAnimation = true;
+        wolf.draggingPlayer = local;
+        wolf.CancelReelingPlayerIn();
+        Assert.True(local.inSpecialInteractAnimation);
+
+        var seat = Scene.Make("Seat").AddComponent<InteractTrigger>();
+        seat.overridePlayerParent = Scene.Make("Car").transform;
+        seat.stopAnimationManually = seat.setVehicleAnimation = true;
+        // With no player in the trigger, cancelling leaves it as it is.
+        seat.lockedPlayer = local.transform;
+        seat.CancelLadderAnimation();
+        Assert.Same(local.transform, seat.lockedPlayer);
+        seat.lockedPlayer = null;
+        // ElteRel's own seating takes over: nothing recorded for the local player, the camera synced for others.
+        seat.UpdateUsedByPlayerClientRpc(0);
+        Assert.False(seat.isPlayingSpecialAnimation);
+        other.gameplayCamera.transform.localEulerAngles = new Vector3(0f, 30f, 0f);
+        seat.UpdateUsedByPlayerClientRpc(1);
+        Assert.Same(other, seat.playerScriptInSpecialAnimation);
+        Assert.Equal(new Vector3(0f, 30f, 0f), other.syncFullCameraRotation);
+        Assert.Same(seat.overridePlayerParent, other.overridePhysicsParent);
+
+        HUDManager.Instance.controlTips = ["Use"];
+        seat.StopSpecialAnimation();
+        Assert.Empty(HUDManager.Instance.controlTips);
+        Assert.Null(seat.playerScriptInSpecialAnimation);
+        // Stopping clears the player's parent only while it is the trigger's.
+        seat.StopUsingClientRpc(1);
+        Assert.Null(other.overridePhysicsParent);
+        other.overridePhysicsParent = local.transform;
+        seat.StopUsingClientRpc(1);
+        Assert.Same(local.transform, other.overridePhysicsParent);
+    }
+
+    [Fact]
     public void WithRalreTixElteRelLeavesTheFixesToIt()
     {
         var wolf = Harmony.GetPatchInfo(AccessTools.Method(typeof(BushWolfEnemy), "CancelReelingPlayerIn"));

@@ -15,5 +15,6 @@ public class HUDManager : NetworkBehaviour
 
     public void ClearControlTips() { }
 
-    public void HelmetCondensationDrops() { }
+    /// <summary>Rain on the visor: condensation builds up on the helmet.</summary>
+    public void HelmetCondensationDrops() => increaseHelmetCondensation = true;
 }

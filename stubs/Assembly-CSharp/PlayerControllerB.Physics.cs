@@ -5,16 +5,101 @@ namespace GameNetcodeStuff
 {
     public partial class PlayerControllerB
     {
-        public void Update() { }
+        /// <summary>Eases the player's rotation: the owner's tilt back upright; on the other clients, unless a special animation holds the
+        /// synced rotation (disableSyncInAnimation), its yaw toward the synced targetYRot and its tilt back upright.</summary>
+        public void Update()
+        {
+            float delta = Time.deltaTime;
+            bool owner = IsOwner;
+            float turn = 10f * delta;
+            float tilt = 8f * delta;
+            if (!isClimbingLadder)
+            {
+                if (owner)
+                {
+                    Vector3 angles = transform.localEulerAngles;
+                    angles.x = Mathf.LerpAngle(angles.x, 0f, tilt);
+                    angles.z = Mathf.LerpAngle(angles.z, 0f, tilt);
+                    transform.localEulerAngles = angles;
+                }
+                else if (!disableSyncInAnimation)
+                {
+                    transform.localEulerAngles = new Vector3(transform.localEulerAngles.x, Mathf.LerpAngle(transform.localEulerAngles.y, targetYRot, turn), transform.localEulerAngles.z);
+                    Vector3 angles = transform.localEulerAngles;
+                    angles.x = Mathf.LerpAngle(angles.x, 0f, tilt);
+                    angles.z = Mathf.LerpAngle(angles.z, 0f, tilt);
+                    transform.localEulerAngles = angles;
+                }
+            }
+        }
 
-        public void LateUpdate() { }
+        /// <summary>Parents the player to the object it stands on (physicsParent) or to its override, or unparents it, then poses the body.</summary>
+        public void LateUpdate()
+        {
+            Transform body = playerBodyAnimator.transform;
+            // The parent picked for this frame: the moving object the player stands on, as set since the last frame.
+            Transform parent = physicsParent;
+            physicsParent = parent;
+            if (overridePhysicsParent != null)
+            {
+                parentedToElevatorLastFrame = false;
+                lastSyncedPhysicsParent = overridePhysicsParent;
+                if (transform.parent != overridePhysicsParent) transform.SetParent(overridePhysicsParent);
+            }
+            else if (parent != null)
+            {
+                parentedToElevatorLastFrame = false;
+                lastSyncedPhysicsParent = parent;
+                if (transform.parent != parent) transform.SetParent(parent);
+            }
+            else if (lastSyncedPhysicsParent != null)
+            {
+                transform.SetParent(null);
+                lastSyncedPhysicsParent = null;
+            }
+            // The animator's pose of the body for this frame.
+            body.localPosition = Vector3.zero;
+            body.localRotation = Quaternion.identity;
+            // A dead player watches through the round's spectate camera when one is set, not through its own.
+            bool spectating = playersManager.overrideSpectateCamera != null && isPlayerDead;
+            gameplayCamera.enabled = !spectating;
+        }
 
-        public void KillPlayer(Vector3 bodyVelocity) { }
+        public void KillPlayer(Vector3 bodyVelocity)
+        {
+            if (isPlayerDead) return;
+            isPlayerDead = true;
+            physicsParent = null;
+            KillPlayerClientRpc((int)playerClientId, bodyVelocity);
+        }
 
-        public void KillPlayerClientRpc(int playerId, Vector3 bodyVelocity) { }
+        /// <summary>The other clients' copy of the dead player dies too; the owner has died in KillPlayer.</summary>
+        public void KillPlayerClientRpc(int playerId, Vector3 bodyVelocity)
+        {
+            PlayerControllerB player = playersManager.allPlayerScripts[playerId];
+            if (player.IsOwner) return;
+            player.isPlayerDead = true;
+            player.physicsParent = null;
+        }
 
-        public void RemovePlayerPhysicsParentClientRpc() { }
+        /// <summary>Clears the player's parents and, unless it is dead (its body stays where it is), unparents it.</summary>
+        public void RemovePlayerPhysicsParentClientRpc()
+        {
+            physicsParent = null;
+            overridePhysicsParent = null;
+            if (isPlayerDead) return;
+            transform.SetParent(null);
+            lastSyncedPhysicsParent = null;
+        }
 
-        public void UpdatePlayerPhysicsParentLocal(Transform newParent, bool isOverride) { }
+        /// <summary>Applies a synced parent, as the override or as physicsParent; a dead player's body is not moved.</summary>
+        public void UpdatePlayerPhysicsParentLocal(Transform newParent, bool isOverride)
+        {
+            if (isOverride) overridePhysicsParent = newParent;
+            else physicsParent = newParent;
+            lastSyncedPhysicsParent = newParent;
+            if (isPlayerDead) return;
+            if (transform.parent != newParent) transform.SetParent(newParent);
+        }
     }
 }

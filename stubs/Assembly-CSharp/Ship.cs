@@ -8,7 +8,12 @@ using UnityEngine.Audio;
 
 public class ElevatorAnimationEvents : MonoBehaviour
 {
-    public void ElevatorFullyRunning() { }
+    /// <summary>The ship has left: a local player who is not aboard (isInElevator) is left behind and dies.</summary>
+    public void ElevatorFullyRunning()
+    {
+        PlayerControllerB player = GameNetworkManager.Instance.localPlayerController;
+        if (!player.isInElevator) player.KillPlayer(Vector3.zero);
+    }
 }
 
 public class AnimatedObjectTrigger : NetworkBehaviour { }

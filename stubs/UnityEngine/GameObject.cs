@@ -82,6 +82,7 @@ namespace UnityEngine
         internal void DestroyTree()
         {
             foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyTree();
+            transform.parent?.children.Remove(transform);
             foreach (var component in components.ToArray()) component.DestroyComponent();
             destroyed = true;
             all.Remove(this);

@@ -16,5 +16,6 @@ public class HUDManager : NetworkBehaviour
 
     public void ClearControlTips() => controlTips = new string[0];
 
-    public void HelmetCondensationDrops() { }
+    /// <summary>Rain on the visor: condensation builds up on the helmet.</summary>
+    public void HelmetCondensationDrops() => increaseHelmetCondensation = true;
 }

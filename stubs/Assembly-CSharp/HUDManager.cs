@@ -1,10 +1,5 @@
 // Stand-in for the game's HUD.
-using System.Collections.Generic;
-using GameNetcodeStuff;
 using Unity.Netcode;
-using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.Audio;
 
 public class HUDManager : NetworkBehaviour
 {

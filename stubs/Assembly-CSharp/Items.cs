@@ -1,10 +1,6 @@
 // Stand-in for the game's items.
-using System.Collections.Generic;
-using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.Audio;
 
 public class GrabbableObject : NetworkBehaviour
 {

@@ -1,10 +1,7 @@
 // Stand-in for the game's managers, weather and small world components.
-using System.Collections.Generic;
 using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.Audio;
 
 public class GameNetworkManager : MonoBehaviour
 {

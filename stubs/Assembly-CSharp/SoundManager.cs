@@ -1,9 +1,5 @@
 // Stand-in for the game's sound manager.
-using System.Collections.Generic;
-using GameNetcodeStuff;
 using Unity.Netcode;
-using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.Audio;
 
 public class SoundManager : NetworkBehaviour

@@ -1,10 +1,6 @@
 // Stand-in for the game's vehicles and landmines.
-using System.Collections.Generic;
-using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.Audio;
 
 public class VehicleController : NetworkBehaviour
 {

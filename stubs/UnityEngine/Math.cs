@@ -59,7 +59,6 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1E-06f;
 
         public static float LerpAngle(float a, float b, float t)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         internal bool Live => enabled && !destroyed && gameObject.activeInHierarchy;
         internal Vector3 min => transform.position + center - size / 2f;

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition { get; set; }
         public Vector3 localEulerAngles { get; set; }
-        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent
         {
@@ -52,9 +51,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-        public Transform root => parentTransform == null ? this : parentTransform.root;
-
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
@@ -68,8 +64,6 @@ namespace UnityEngine
             position = worldPosition;
             eulerAngles = worldAngles;
         }
-
-        public Transform GetChild(int index) => children[index];
 
         /// <summary>Finds a descendant by a path of child names separated by '/'.</summary>
         public Transform Find(string path)

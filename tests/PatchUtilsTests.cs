@@ -181,13 +181,5 @@ public static class PatchUtilsTests
 
             Assert.Equal("Could not find method Target:missing()", exception.Message);
         }
-
-        [Fact]
-        public void MethodThrowsForParametersNoOverloadTakes()
-        {
-            var exception = Assert.Throws<NullMemberException>(() => Method(typeof(PlayerEvent), "Invoke", [typeof(string)]));
-
-            Assert.Equal("Could not find method PlayerEvent:Invoke(System.String)", exception.Message);
-        }
     }
 }

@@ -27,6 +27,10 @@ namespace GameNetcodeStuff
             }
         }
 
-        public void PlaceGrabbableObject(Transform parentObject, Vector3 positionOffset, GrabbableObject placeObject) { }
+        public void PlaceGrabbableObject(Transform parentObject, Vector3 positionOffset, GrabbableObject placeObject)
+        {
+            placeObject.transform.SetParent(parentObject, false);
+            placeObject.transform.localPosition = positionOffset;
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace BepInEx.Bootstrap
                     if (plugins.ContainsKey(dependency.DependencyGUID)) Load(dependency.DependencyGUID);
                 var metadata = type.GetCustomAttribute<BepInPlugin>();
                 log.LogInfo($"Loading [{metadata.Name} {metadata.Version}]");
-                PluginInfos[guid] = new PluginInfo { Metadata = metadata, Location = type.Assembly.Location };
+                PluginInfos[guid] = new PluginInfo { Location = type.Assembly.Location };
                 new GameObject(metadata.Name).AddComponent(type);
             }
             foreach (var guid in plugins.Keys.OrderBy(guid => guid)) Load(guid);

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Unity.Netcode
 {
-    public enum SendTo { Everyone, NotMe, Server, Owner }
+    public enum SendTo { Everyone, NotMe }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class RpcAttribute : Attribute
@@ -13,15 +13,6 @@ namespace Unity.Netcode
         public RpcAttribute(SendTo target) { }
         public bool RequireOwnership { get; set; }
     }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ServerRpcAttribute : Attribute
-    {
-        public bool RequireOwnership { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ClientRpcAttribute : Attribute { }
 
     public class NetworkManager : MonoBehaviour
     {
@@ -50,10 +41,8 @@ namespace Unity.Netcode
         public void Spawn(bool destroyWithScene = false)
         {
             IsSpawned = true;
-            foreach (var behaviour in GetComponents()) behaviour.OnNetworkSpawn();
+            foreach (var behaviour in gameObject.GetComponentsInChildren<NetworkBehaviour>(true)) behaviour.OnNetworkSpawn();
         }
-
-        private IEnumerable<NetworkBehaviour> GetComponents() => gameObject.GetComponentsInChildren<NetworkBehaviour>(true);
     }
 
     public class NetworkBehaviour : MonoBehaviour

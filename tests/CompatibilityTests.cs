@@ -129,20 +129,22 @@ public class CompatibilityTests : IDisposable
         harmony.Unpatch(pause, HarmonyPatchType.Prefix, harmony.Id);
         Assert.True(answered);
 
-        // During an active heatwave the rate is the region's: accelerated when it heats, plain when it only cools.
+        // During an active heatwave the rate is the region's: accelerated when it heats (the heat stroke's heating), plain
+        // when it only cools.
         var heatwave = Scene.Make("Heatwave").AddComponent<HeatwaveWeather>();
         var effects = player.gameObject.AddComponent<PlayerEffectsManager>();
-        float Rate(bool active, bool heats, bool cools)
+        float Rate(bool active, bool heats, bool cools, bool stroke = true)
         {
             (heatwave.IsActive, region.heatsPlayer, region.coolsPlayer) = (active, heats, cools);
             PlayerEffectsManager.heatTransferRate = 9f;
-            effects.SetPlayerTemperature(1f);
+            if (stroke) HeatwavePatches.HeatStrokePatchLatePostfix(player);
+            else effects.SetPlayerTemperature(1f);
             return PlayerEffectsManager.heatTransferRate;
         }
-        Assert.Equal([3f, 2f, 9f, 9f], new[] { Rate(true, true, true), Rate(true, false, true), Rate(true, false, false), Rate(false, true, true) });
+        Assert.Equal([3f, 2f, 9f, 9f], new[] { Rate(true, true, false), Rate(true, false, true, false), Rate(true, false, false, false), Rate(false, true, false) });
         ((IPlayerManager)player).CurrentPlayerPhysicsRegion = null;
         Assert.True(HeatwavePatches.CheckConditionsForHeatingPause(player));
-        Assert.Equal(9f, Rate(true, true, true));
+        Assert.Equal(9f, Rate(true, true, false));
     }
 
     [Fact]

@@ -71,10 +71,11 @@ public class ElteRelTests
         var local = Scene.Player(0, true);
         var other = Scene.Player(1, false);
         var wolf = Scene.Make("Wolf").AddComponent<BushWolfEnemy>();
-        wolf.dragging = local.inSpecialInteractAnimation = true;
-        wolf.draggingPlayer = local;
-        wolf.CancelReelingPlayerIn();
-        Assert.True(local.inSpecialInteractAnimation);
+        // The wolf gives up the player it drags into the ship.
+        wolf.dragging = local.inSpecialInteractAnimation = local.isInHangarShipRoom = true;
+        wolf.draggingPlayer = wolf.targetPlayer = local;
+        Scene.Step();
+        Assert.True(!wolf.dragging && local.inSpecialInteractAnimation);
 
         var seat = Scene.Make("Seat").AddComponent<InteractTrigger>();
         seat.overridePlayerParent = Scene.Make("Car").transform;

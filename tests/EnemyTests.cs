@@ -89,8 +89,8 @@ public class EnemyTests : IDisposable
             Scene.Step();
             Assert.Equal(enclosed ? null : player, wolf.targetPlayer);
         }
-        (wolf.dragging, wolf.draggingPlayer, player.inSpecialInteractAnimation) = (true, player, true);
-        wolf.CancelReelingPlayerIn();
+        (wolf.targetPlayer, wolf.dragging, wolf.draggingPlayer, player.inSpecialInteractAnimation) = (player, true, player, true);
+        Scene.Step();
         Assert.False(wolf.dragging);
         Assert.True(player.inSpecialInteractAnimation);
     }

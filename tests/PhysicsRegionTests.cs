@@ -64,7 +64,7 @@ public class PhysicsRegionTests(HostFixture host) : System.IDisposable
         l.CurrentPlayerPhysicsRegion = null;
         local.UpdatePlayerPhysicsParentLocal(vehicle.transform, false);
         Assert.Same(region, l.CurrentPlayerPhysicsRegion);
-        local.KillPlayer(Vector3.zero);
+        local.DamagePlayer(100);
         Assert.Null(l.CurrentPlayerPhysicsRegion);
 
         remote.physicsParent = vehicle.transform;
@@ -207,5 +207,6 @@ public class PhysicsRegionTests(HostFixture host) : System.IDisposable
         vehicle.physicsRegion.saveLocalPlayerInOrbit = false;
         ship.ElevatorFullyRunning();
         Assert.True(!local.isInElevator && local.isPlayerDead);
+        Assert.Null(l.CurrentPlayerPhysicsRegion);
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the game's enemies.
+using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
@@ -164,6 +165,8 @@ public class BushWolfEnemy : EnemyAI
         }
     }
 
+    // Not inlined, so that a caller compiled before this method was patched still runs the patch.
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void CancelReelingPlayerIn()
     {
         if (!dragging) return;

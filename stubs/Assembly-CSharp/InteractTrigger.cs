@@ -1,5 +1,6 @@
 // Stand-in for the game's interact trigger: what a player uses, climbs or sits in.
 using System.Collections;
+using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
@@ -42,7 +43,9 @@ public class InteractTrigger : NetworkBehaviour
         SetPlayerInAnimation(player, (int)player.playerClientId);
     }
 
+    // Not inlined, so that a caller compiled before this method was patched still runs the patch.
     /// <summary>Ends the locked player's special animation and frees the trigger.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void StopSpecialAnimation()
     {
         if (!lockedPlayer) return;
@@ -55,6 +58,7 @@ public class InteractTrigger : NetworkBehaviour
     }
 
     /// <summary>Another client's player stopped using the trigger.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void StopUsingClientRpc(int playerUsing)
     {
         var player = StartOfRound.Instance.allPlayerScripts[playerUsing];

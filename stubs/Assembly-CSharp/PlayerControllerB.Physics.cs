@@ -1,4 +1,5 @@
 // Stand-in for the game's player controller: parenting to moving objects, rotation and death.
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace GameNetcodeStuff
@@ -65,6 +66,8 @@ namespace GameNetcodeStuff
             gameplayCamera.enabled = !spectating;
         }
 
+        // Not inlined, so that a caller compiled before this method was patched still runs the patch.
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void KillPlayer(Vector3 bodyVelocity)
         {
             if (isPlayerDead) return;
@@ -74,6 +77,7 @@ namespace GameNetcodeStuff
         }
 
         /// <summary>The other clients' copy of the dead player dies too; the owner has died in KillPlayer.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void KillPlayerClientRpc(int playerId, Vector3 bodyVelocity)
         {
             PlayerControllerB player = playersManager.allPlayerScripts[playerId];

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using BepInEx;
 using GameNetcodeStuff;
 using HarmonyLib;
@@ -36,7 +37,9 @@ namespace CruiserImproved.Patches
     [HarmonyPatch(typeof(Landmine))]
     public static class LandminePatches
     {
+        // Not inlined, so that a caller compiled before this method was patched still runs the patch.
         /// <summary>A player riding in a vehicle is not knocked back.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ShouldNotDealKnockback(PlayerControllerB instance) => instance.physicsParent != null;
 
         /// <summary>Before a player is knocked back (the test <c>offset.magnitude &gt; 2f</c>), a player that ShouldNotDealKnockback

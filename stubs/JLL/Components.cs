@@ -1,4 +1,5 @@
 // Stand-in for the JLL plug-in: its blower fan and damage trigger components.
+using System.Runtime.CompilerServices;
 using BepInEx;
 using GameNetcodeStuff;
 using UnityEngine;
@@ -36,6 +37,8 @@ namespace JLL.Components
             if (player != null) DamagePlayer(player);
         }
 
+        // Not inlined, so that a caller compiled before this method was patched still runs the patch.
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DamagePlayer(PlayerControllerB player) => player.DamagePlayer(damage);
     }
 }

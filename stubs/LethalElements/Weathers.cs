@@ -1,4 +1,5 @@
 // Stand-in for the LethalElements plug-in: blizzard and heatwave weathers and the player's temperature.
+using System.Runtime.CompilerServices;
 using BepInEx;
 using GameNetcodeStuff;
 using UnityEngine;
@@ -20,7 +21,9 @@ namespace VoxxWeatherPlugin.Utils
         public static float heatTransferRate = 1f;
         public float temperature;
 
+        // Not inlined, so that a caller compiled before this method was patched still runs the patch.
         /// <summary>Moves the player's temperature by the delta, at the current heat transfer rate.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetPlayerTemperature(float temperatureDelta) => temperature += temperatureDelta * heatTransferRate;
     }
 }
@@ -44,6 +47,7 @@ namespace VoxxWeatherPlugin.Weathers
         }
 
         /// <summary>The local player is in the cold zone while it is in the blizzard.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetColdZoneState() => PlayerEffectsManager.isInColdZone = isPlayerInBlizzard;
     }
 
@@ -61,6 +65,7 @@ namespace VoxxWeatherPlugin.Patches
     public static class HeatwavePatches
     {
         /// <summary>Heating stops for a player who is dead or in the ship (both read, so the answer leaves through one return).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CheckConditionsForHeatingStop(PlayerControllerB playerController) =>
             playerController.isPlayerDead | playerController.isInHangarShipRoom;
 

@@ -184,16 +184,20 @@ public class RoundTests : IDisposable
         Sound();
         Assert.Same(group, Ref("diageticSFXGroup").GetValue(null));
 
-        // A count of sources, the second one null; a negative count is a null array.
+        // A vehicle spawned from its prefab with a count of sources, the second one null (a negative count is a null array): its own sources.
         AudioSource[] Fix(int count)
         {
-            var fixer = Scene.Make("Vehicle").AddComponent<AudioMixerFixer>();
-            fixer.allAudios = count < 0 ? null : Enumerable.Range(0, count).Select(i => i == 1 ? null : fixer.gameObject.AddComponent<AudioSource>()).ToArray();
+            var prefab = Scene.Make("Vehicle");
+            prefab.SetActive(false);
+            prefab.AddComponent<AudioMixerFixer>().allAudios = count < 0 ? null : Enumerable.Range(0, count).Select(i => i == 1 ? null : prefab.AddComponent<AudioSource>()).ToArray();
+            var vehicle = UnityEngine.Object.Instantiate(prefab);
+            vehicle.transform.SetParent(Scene.Make("Spawned").transform);
+            vehicle.SetActive(true);
             Scene.Step();
-            return fixer.allAudios;
+            return vehicle.GetComponentsInChildren<AudioSource>();
         }
         var log = Since();
-        Assert.All(Fix(3).Where(a => a != null), a => Assert.Same(group, a.outputAudioMixerGroup));
+        Assert.All(Fix(3), a => Assert.Same(group, a.outputAudioMixerGroup));
         Assert.Contains("Audio source at index; 1 is null", log());
         Fix(-1);
         Fix(0);

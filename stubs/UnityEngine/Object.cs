@@ -42,7 +42,7 @@ namespace UnityEngine
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
-            // Copies the hierarchy, then points the copies' references to objects inside it at their copies.
+            // Copies the hierarchy, then points the copies' references (and arrays of them) to objects inside it at their copies.
             var map = new Dictionary<Object, Object>();
             var root = gameObject.CopyTree(null, map);
             root.name = gameObject.name + "(Clone)";
@@ -51,6 +51,13 @@ namespace UnityEngine
                     foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (field.GetValue(copy) is Object value && map.TryGetValue(value, out var mapped))
                             field.SetValue(copy, mapped);
+                        else if (field.GetValue(copy) is Object[] array)
+                        {
+                            var elements = (Object[])array.Clone();
+                            for (var i = 0; i < elements.Length; i++)
+                                if (elements[i] is not null && map.TryGetValue(elements[i], out var element)) elements[i] = element;
+                            field.SetValue(copy, elements);
+                        }
             root.AwakeTree();
             return root;
         }

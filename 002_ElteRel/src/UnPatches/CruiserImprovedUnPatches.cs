@@ -22,7 +22,7 @@ namespace ElteRel.UnPatches
             }
 
             // Only this postfix is removed from the method it patches; CruiserImproved's other patches stay.
-            harmony.Unpatch(AccessTools.Method(typeof(PlayerControllerB), "PlaceGrabbableObject"), method);
+            harmony.Unpatch(PatchUtils.Method(typeof(PlayerControllerB), "PlaceGrabbableObject"), method);
         }
     }
 }

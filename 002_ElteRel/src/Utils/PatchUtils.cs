@@ -10,8 +10,7 @@ namespace ElteRel.Utils
     {
         /// <summary>
         /// An opcode to match, with the operand when one is given: a short branch counts as its
-        /// long form, a number against a local is the local's index, numbers compare by value
-        /// whatever their type, anything else by Equals.
+        /// long form, and the operand compares by Equals.
         /// </summary>
         public class OpcodeMatch(OpCode opcode, object operand = null)
         {
@@ -24,14 +23,6 @@ namespace ElteRel.Utils
                 if (operand == null)
                 {
                     return true;
-                }
-                if (IsNumber(operand) && instruction.operand is LocalBuilder local)
-                {
-                    return Convert.ToInt32(operand) == local.LocalIndex;
-                }
-                if (IsNumber(operand) && IsNumber(instruction.operand))
-                {
-                    return Convert.ToDouble(operand) == Convert.ToDouble(instruction.operand);
                 }
 
                 return operand.Equals(instruction.operand);
@@ -47,12 +38,11 @@ namespace ElteRel.Utils
         }
 
         /// <summary>
-        /// The method, public or not, declared on the type or a base type; parameters pick the
-        /// overload and generics make it generic.
+        /// The method, public or not, declared on the type or a base type.
         /// </summary>
-        public static MethodInfo Method(Type type, string name, Type[] parameters = null, Type[] generics = null)
+        public static MethodInfo Method(Type type, string name)
         {
-            return AccessTools.Method(type, name, parameters, generics) ?? throw NullMemberException.Method(type, name, parameters, generics);
+            return AccessTools.Method(type, name) ?? throw NullMemberException.Method(type, name);
         }
 
         /// <summary>
@@ -84,11 +74,6 @@ namespace ElteRel.Utils
         static string LongForm(OpCode opcode)
         {
             return opcode.OperandType == OperandType.ShortInlineBrTarget ? opcode.Name.Substring(0, opcode.Name.Length - 2) : opcode.Name;
-        }
-
-        static bool IsNumber(object value)
-        {
-            return value is sbyte or byte or short or ushort or int or uint or long or ulong or float or double;
         }
     }
 }

@@ -169,7 +169,6 @@ public static class Ride
         var player = Scene.Player(0, true);
         var zone = Scene.Vehicle(Vector3.zero, new Vector3(4f, 4f, 4f)).playerZones[0];
         Scene.Step(2);
-        ((IPlayerManager)player).CurrentPlayerPhysicsRegion = zone.physicsRegion;
         Assert.Equal(zone, ((IPlayerManager)player).CurrentPlayerZone);
         return (player, zone);
     }

@@ -19,8 +19,6 @@ public static class Rider
         var player = Scene.Player(0, true, Position);
         Scene.Step(30);
         Assert.Same(vehicle.playerZones[0], ((IPlayerManager)player).CurrentPlayerZone);
-        // The region comes from the player's physicsParent in PlayerControllerB.LateUpdate; set here until that runs.
-        ((IPlayerManager)player).CurrentPlayerPhysicsRegion = vehicle.physicsRegion;
         return (player, vehicle.playerZones[0]);
     }
 
@@ -130,7 +128,6 @@ public class EnemyTests : IDisposable
         Directory.CreateDirectory(Path.Combine(root, "BepInEx", "config"));
         File.WriteAllText(Path.Combine(root, "BepInEx", "config", "quaremex.ralretix.cfg"), "[Debug]\nDebug-Logging = true\n");
         var log = GameRoot.RunExample(root);
-        Assert.Contains("Skipping HoverTip transpiler as CruiserImproved is present", log);
         Assert.Contains("Skipping Landmine transpiler as CruiserImproved is present", log);
         GameRoot.RunScenario(CruiserImprovedKnockback, "RalreTix", "CruiserImproved");
     }

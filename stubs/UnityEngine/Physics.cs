@@ -10,12 +10,11 @@ namespace UnityEngine
         private bool isEnabled = true;
         public bool enabled { get => isEnabled; set => isEnabled = value; }
         public bool isTrigger { get; set; }
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
         internal bool Live => enabled && !destroyed && gameObject.activeInHierarchy;
-        internal Vector3 min => transform.position + center - size / 2f;
-        internal Vector3 max => transform.position + center + size / 2f;
+        internal Vector3 min => transform.position - size / 2f;
+        internal Vector3 max => transform.position + size / 2f;
 
         internal bool Overlaps(Collider other) =>
             min.x <= other.max.x && max.x >= other.min.x && min.y <= other.max.y && max.y >= other.min.y && min.z <= other.max.z && max.z >= other.min.z;

@@ -1,11 +1,10 @@
 // Stand-in for UnityEngine.Transform: a hierarchy whose positions and angles add up along the parents.
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -76,8 +75,6 @@ namespace UnityEngine
             }
             return current;
         }
-
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 

@@ -141,7 +141,7 @@ public class CompatibilityTests : IDisposable
             else effects.SetPlayerTemperature(1f);
             return PlayerEffectsManager.heatTransferRate;
         }
-        Assert.Equal([3f, 2f, 9f, 9f], new[] { Rate(true, true, false), Rate(true, false, true, false), Rate(true, false, false, false), Rate(false, true, false) });
+        Assert.Equal([3f, 2f, 9f, 9f], new[] { Rate(true, true, false), Rate(true, false, true, false), Rate(true, false, false), Rate(false, true, false) });
         ((IPlayerManager)player).CurrentPlayerPhysicsRegion = null;
         Assert.True(HeatwavePatches.CheckConditionsForHeatingPause(player));
         Assert.Equal(9f, Rate(true, true, false));
@@ -155,7 +155,7 @@ public class CompatibilityTests : IDisposable
         Assert.True(visor.LineCastForCeiling());
         zone.hideRainEffects = false;
         Assert.False(visor.LineCastForCeiling());
-        Scene.Make("Roof").AddComponent<BoxCollider>().transform.position = new Vector3(0f, 5f, 0f);
+        Scene.Make("Roof").AddComponent<Collider>().transform.position = new Vector3(0f, 5f, 0f);
         Assert.True(visor.LineCastForCeiling());
     }
 }
@@ -176,7 +176,7 @@ public static class Ride
     /// <summary>A trigger box of 50 around its object, covering the players.</summary>
     public static GameObject Trigger(GameObject gameObject)
     {
-        var box = gameObject.AddComponent<BoxCollider>();
+        var box = gameObject.AddComponent<Collider>();
         (box.isTrigger, box.size) = (true, new Vector3(50f, 50f, 50f));
         return gameObject;
     }

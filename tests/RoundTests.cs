@@ -49,7 +49,7 @@ public class RoundTests : IDisposable
         if (occluded) { var occlude = voice.AddComponent<OccludeAudio>(); occlude.overridingLowPass = true; occlude.lowPassOverride = 500f; }
         var sand = Scene.Make("Quicksand");
         sand.AddComponent<QuicksandTrigger>();
-        player.underwaterCollider = sand.AddComponent<BoxCollider>();
+        player.underwaterCollider = sand.AddComponent<Collider>();
         player.isUnderwater = player.isFaceUnderwaterOnServer = player.wasUnderwaterLastFrame = player.voiceMuffledByEnemy = true;
         return player;
     }
@@ -214,7 +214,7 @@ public class RoundTests : IDisposable
         var player = Scene.Player(0, true);
         var ceiling = At("Ceiling");
         ceiling.transform.position = new Vector3(0, 2, 0);
-        ceiling.AddComponent<BoxCollider>();
+        ceiling.AddComponent<Collider>();
         StartOfRound.Instance.collidersAndRoomMask = 1 << 9;
         foreach (var (layer, blocked) in new[] { (9, false), (8, true) })
         {
@@ -232,7 +232,7 @@ public class RoundTests : IDisposable
         var player = Scene.Player(0, true);
         var prop = At("Prop");
         prop.transform.position = player.gameplayCamera.transform.position + new Vector3(0, 0, 2);
-        prop.AddComponent<BoxCollider>();
+        prop.AddComponent<Collider>();
         prop.tag = tag;
         player.SetHoverTipAndCurrentInteractTrigger();
         Scene.Clear();

@@ -22,7 +22,7 @@ public static class Scene
         var body = Make("Player" + id);
         body.transform.position = position;
         body.AddComponent<NetworkObject>().OwnerClientId = local ? 0ul : (ulong)id + 1;
-        body.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
+        body.AddComponent<Collider>().size = new Vector3(1f, 2f, 1f);
         var player = body.AddComponent<PlayerControllerB>();
         player.playerClientId = (ulong)id;
         player.isPlayerControlled = true;
@@ -54,7 +54,7 @@ public static class Scene
         {
             var zoneObject = Child(root, "Zone" + i);
             zoneObject.SetActive(false);
-            var trigger = zoneObject.AddComponent<BoxCollider>();
+            var trigger = zoneObject.AddComponent<Collider>();
             trigger.isTrigger = true;
             trigger.size = zoneSizes[i];
             zones[i] = zoneObject.AddComponent<ExtendedPlayerZone>();

@@ -173,12 +173,12 @@ public class SeatTests : IDisposable
         foreach (var player in StartOfRound.Instance.allPlayerScripts)
         {
             player.playerBodyAnimator.SetFloat("animationSpeed", 2f);
-            player.UpdatePlayerAnimationsToOtherClients(Vector2.zero);
+            player.UpdatePlayerAnimationsToOtherClients(default);
         }
         Assert.Equal((0f, 2f), (Player(0).currentAnimationSpeed, Player(1).currentAnimationSpeed));
         Scene.Step(30);
         Player(0).playerBodyAnimator.SetFloat("animationSpeed", 2f);
-        Player(0).UpdatePlayerAnimationsToOtherClients(Vector2.zero);
+        Player(0).UpdatePlayerAnimationsToOtherClients(default);
         Assert.Equal(2f, Player(0).currentAnimationSpeed);
     }
 
@@ -252,7 +252,7 @@ public class SeatTests : IDisposable
         {
             var point = Scene.Make("Point");
             point.transform.position = new Vector3(x, 1.5f, 0f);
-            if (layer >= 0) (point.layer, point.AddComponent<BoxCollider>().size) = (layer, Vector3.one * 0.5f);
+            if (layer >= 0) (point.layer, point.AddComponent<Collider>().size) = (layer, Vector3.one * 0.5f);
             return point.transform;
         }
 

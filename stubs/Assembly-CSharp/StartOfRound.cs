@@ -13,7 +13,6 @@ public class StartOfRound : NetworkBehaviour
     public RuntimeAnimatorController otherClientsAnimatorController;
     public Animator currentPlanetAnimator;
     public bool beganLoadingNewLevel;
-    public int playersLoaded;
     public int collidersAndRoomMask;
     public Camera overrideSpectateCamera;
 
@@ -29,10 +28,9 @@ public class StartOfRound : NetworkBehaviour
         SoundManager.Instance.playingOutsideMusic = false;
     }
 
-    /// <summary>No player has loaded the next level yet; the planet shows the ship landing.</summary>
+    /// <summary>The next level is loading: the planet shows the ship landing.</summary>
     public void ResetPlayersLoadedValueClientRpc(bool landingShip = false)
     {
-        playersLoaded = 0;
         if (currentPlanetAnimator != null) currentPlanetAnimator.SetBool("landing", landingShip);
     }
 

@@ -38,7 +38,7 @@ namespace Unity.Netcode
         public ulong OwnerClientId { get; set; }
 
         /// <summary>Marks the object spawned and runs OnNetworkSpawn on its network behaviours.</summary>
-        public void Spawn(bool destroyWithScene = false)
+        public void Spawn(bool destroyWithScene)
         {
             IsSpawned = true;
             foreach (var behaviour in gameObject.GetComponentsInChildren<NetworkBehaviour>(true)) behaviour.OnNetworkSpawn();

@@ -28,13 +28,7 @@ namespace UnityEngine
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
-    public struct Vector2
-    {
-        public float x, y;
-        public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static Vector2 zero => new Vector2(0f, 0f);
-        public override string ToString() => $"({x:F2}, {y:F2})";
-    }
+    public struct Vector2 { }
 
     public struct Quaternion
     {

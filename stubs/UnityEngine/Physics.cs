@@ -42,8 +42,6 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider { }
-
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
@@ -52,7 +50,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; set; }
-        public Vector3 point { get; set; }
         public float distance { get; set; }
         public Transform transform => collider?.transform;
     }
@@ -77,7 +74,7 @@ namespace UnityEngine
             var end = ray.origin + ray.direction.normalized * maxDistance;
             foreach (var collider in Colliders(layerMask, queryTriggerInteraction))
                 if (collider.Intersect(ray.origin, end) is float distance && (hitInfo.collider == null || distance < hitInfo.distance))
-                    hitInfo = new RaycastHit { collider = collider, distance = distance, point = ray.origin + ray.direction.normalized * distance };
+                    hitInfo = new RaycastHit { collider = collider, distance = distance };
             return hitInfo.collider != null;
         }
 

@@ -35,12 +35,6 @@ namespace UnityEngine
             set => localEulerAngles = value.eulerAngles;
         }
 
-        public Quaternion rotation
-        {
-            get => Quaternion.Euler(eulerAngles);
-            set => eulerAngles = value.eulerAngles;
-        }
-
         public Vector3 forward
         {
             get

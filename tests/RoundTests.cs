@@ -142,7 +142,7 @@ public class RoundTests : IDisposable
         // Raining while a custom weather's rain emits, else while the game's rain, storm or flood is on.
         var effects = At("TimeOfDay").AddComponent<TimeOfDay>().effects;
         Assert.False(Utilities.IsItRaining());
-        foreach (var rain in Rains[..3].Select(path => At(path).GetComponent<ParticleSystem>()))
+        foreach (var rain in Rains.Select(path => At(path).GetComponent<ParticleSystem>()))
         {
             rain.isEmitting = true;
             Assert.True(Utilities.IsItRaining());

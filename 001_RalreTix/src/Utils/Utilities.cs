@@ -154,7 +154,9 @@ public static class Utilities
             return true;
         // The custom weather particles are checked first. Any one that is emitting counts as rain,
         // whatever the vanilla weather effects say.
-        if (References.kenjiAcidRainParticles != null && References.kenjiAcidRainParticles.isEmitting) return true;
+        if ((References.kenjiAcidRainParticles != null && References.kenjiAcidRainParticles.isEmitting) ||
+            (References.kenjiAcidStormyRainParticles != null && References.kenjiAcidStormyRainParticles.isEmitting))
+            return true;
 
 
         // Moon weather and rain weather

@@ -137,7 +137,9 @@ public class VehicleSeatAnimator : NetworkBehaviour
             return;
         }
         PlayerControllerB player = allPlayerScripts[playerNum];
-        seatTrigger.onInteractEarlyOtherClients.Invoke(player);
+        // The sender invoked it already in SpecialInteractAnimation.
+        if (player != GameNetworkManager.Instance.localPlayerController)
+            seatTrigger.onInteractEarlyOtherClients.Invoke(player);
         Plugin.LogDebug("Update used by player rpc has been called for InteractTrigger: " + gameObject.name);
         // A different player taking the seat kicks the local player out of its animation on this
         // trigger.
@@ -205,9 +207,9 @@ public class VehicleSeatAnimator : NetworkBehaviour
         ResetPlayerData(playerController);
         
         cachedPlayerAnimatorController = null;
-        // Keeps a copy of the current controller so ReturnPlayerAnimations can put it back; there
-        // is one cache per seat, not per player.
-        cachedPlayerAnimatorController = Instantiate(playerController.playerBodyAnimator.runtimeAnimatorController);
+        // Keeps the current controller so ReturnPlayerAnimations can put it back; there is one
+        // cache per seat, not per player.
+        cachedPlayerAnimatorController = playerController.playerBodyAnimator.runtimeAnimatorController;
         if (isLocalPlayer)
         {
             Utilities.StoreParameters(playerController.playerBodyAnimator);
@@ -296,7 +298,7 @@ public class VehicleSeatAnimator : NetworkBehaviour
 
     public void Update()
     {
-        if (seatTrigger.NetworkManager == null || !seatTrigger.NetworkManager.IsListening)
+        if (seatTrigger.NetworkManager == null || !seatTrigger.NetworkManager.IsListening || !seatTrigger.NetworkManager.IsServer)
         {
             return;
         }
@@ -306,8 +308,8 @@ public class VehicleSeatAnimator : NetworkBehaviour
         {
             return;
         }
-        // Acts only for a seated player that is no longer controlled and disconnected mid-game,
-        // freeing the seat for others.
+        // The server acts only for a seated player that is no longer controlled and disconnected
+        // mid-game, freeing the seat for others.
         if (playerScriptInSpecialAnimation.isPlayerControlled || !playerScriptInSpecialAnimation.disconnectedMidGame)
         {
             return;

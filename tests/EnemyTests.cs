@@ -44,8 +44,10 @@ public class EnemyTests : IDisposable
         var enemies = Array.ConvertAll(types, type => (EnemyAI)Scene.Make(type.Name).AddComponent(type));
         var (player, zone) = Rider.Make();
         var collider = player.GetComponent<Collider>();
+        var rock = Scene.Make("Rock").AddComponent<Collider>();
         foreach (var enemy in enemies)
         {
+            enemy.OnCollideWithPlayer(rock);
             player.health = 100;
             zone.isEnclosedZone = false;
             enemy.OnCollideWithPlayer(collider);
@@ -64,6 +66,7 @@ public class EnemyTests : IDisposable
         var giant = Scene.Make("Giant").AddComponent<ForestGiantAI>();
         var worm = Scene.Make("Worm").AddComponent<SandWormAI>();
         var (player, zone) = Rider.Make();
+        giant.AnimationEventA();
         foreach (var enclosed in new[] { true, false })
         {
             zone.isEnclosedZone = enclosed;

@@ -38,11 +38,10 @@ namespace RalreTix.Patches
         [HarmonyPrefix]
         public static bool PlayerControllerB_Pre_UpdatePlayerAnimationsToOtherClients(PlayerControllerB __instance, Vector2 moveInputVector)
         {
-            // If the player is local, and animation syncing should be disabled, skip over this method
-            bool result = __instance != GameNetworkManager.Instance.localPlayerController || !Utilities.disableAnimationSync;
+            // If the player is local, and animation syncing should be disabled, skip over this method.
             // True lets the original method run. Only the local player, and only while the flag is
             // set, skips it.
-            return result;
+            return __instance != GameNetworkManager.Instance.localPlayerController || !Utilities.disableAnimationSync;
         }
 
         [HarmonyPatch(typeof(PlayerControllerB), nameof(PlayerControllerB.LateUpdate))]
@@ -55,17 +54,17 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'LateUpdate' for 'PlayerControllerB'");
 
-            FieldInfo field2 = PatchUtils.Field(typeof(PlayerControllerB), "parentedToElevatorLastFrame");
-            FieldInfo field3 = PatchUtils.Field(typeof(PlayerControllerB), "lastSyncedPhysicsParent");
-            MethodInfo method1 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TrySetPlayerPhysicsRegionFromOverride));
-            MethodInfo method2 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TrySetPlayerPhysicsRegion));
-            MethodInfo method3 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryRemovePlayerPhysicsRegion));
+            FieldInfo parentedToElevatorLastFrameField = PatchUtils.Field(typeof(PlayerControllerB), "parentedToElevatorLastFrame");
+            FieldInfo lastSyncedPhysicsParentField = PatchUtils.Field(typeof(PlayerControllerB), "lastSyncedPhysicsParent");
+            MethodInfo trySetPlayerPhysicsRegionFromOverrideMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TrySetPlayerPhysicsRegionFromOverride));
+            MethodInfo trySetPlayerPhysicsRegionMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TrySetPlayerPhysicsRegion));
+            MethodInfo tryRemovePlayerPhysicsRegionMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryRemovePlayerPhysicsRegion));
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldc_I4_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Stfld, field2),
+                new PatchUtils.OpcodeMatch(OpCodes.Stfld, parentedToElevatorLastFrameField),
             };
 
             int matchIndex = PatchUtils.LocateCodeSegment(0, matcher, matchItem);
@@ -88,7 +87,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Call, method1),
+                new CodeInstruction(OpCodes.Call, trySetPlayerPhysicsRegionFromOverrideMethod),
             };
             // Goes after the first store, so the override-based region is set once the flag has
             // been cleared.
@@ -103,7 +102,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions2 = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Call, method2),
+                new CodeInstruction(OpCodes.Call, trySetPlayerPhysicsRegionMethod),
             };
             // Placed after the second store so the region is taken from the physicsParent in use
             // at that point.
@@ -113,7 +112,7 @@ namespace RalreTix.Patches
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldnull),
-                new PatchUtils.OpcodeMatch(OpCodes.Stfld, field3),
+                new PatchUtils.OpcodeMatch(OpCodes.Stfld, lastSyncedPhysicsParentField),
             };
 
             int matchIndex3 = PatchUtils.LocateCodeSegment(0, matcher, matchItem2);
@@ -127,7 +126,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions3 = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Call, method3),
+                new CodeInstruction(OpCodes.Call, tryRemovePlayerPhysicsRegionMethod),
             };
             // Inserted before the null store, so TryRemovePlayerPhysicsRegion still sees the old
             // lastSyncedPhysicsParent. Placed after the store, it would always read null and never
@@ -145,14 +144,14 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'KillPlayerClientRpc' for 'PlayerControllerB'");
 
-            FieldInfo field1 = PatchUtils.Field(typeof(PlayerControllerB), "physicsParent");
-            MethodInfo method1 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryRemovePlayerPhysicsRegionLocal));
+            FieldInfo physicsParentField = PatchUtils.Field(typeof(PlayerControllerB), "physicsParent");
+            MethodInfo tryRemovePlayerPhysicsRegionLocalMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryRemovePlayerPhysicsRegionLocal));
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldloc_0),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldnull),
-                new PatchUtils.OpcodeMatch(OpCodes.Stfld, field1),
+                new PatchUtils.OpcodeMatch(OpCodes.Stfld, physicsParentField),
             };
 
             int matchIndex = PatchUtils.LocateCodeSegment(0, matcher, matchItem);
@@ -166,7 +165,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Call, method1),
+                new CodeInstruction(OpCodes.Call, tryRemovePlayerPhysicsRegionLocalMethod),
             };
             // The original matches on a local (Ldloc_0), but the injected call passes this
             // (Ldarg_0), so the region cleared is this instance's. It runs before physicsParent is
@@ -189,7 +188,7 @@ namespace RalreTix.Patches
             if (lastSyncedPhysicsParent == null)
                 return;
 
-            if (!lastSyncedPhysicsParent.TryGetComponent(out VehicleManager componentInParent))
+            if (!lastSyncedPhysicsParent.TryGetComponent(out VehicleManager vehicleManager))
                 return;
 
             playerManager.CurrentPlayerPhysicsRegion = null;
@@ -203,14 +202,14 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'KillPlayer' for 'PlayerControllerB'");
 
-            FieldInfo field1 = PatchUtils.Field(typeof(PlayerControllerB), "physicsParent");
-            MethodInfo method1 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryRemovePlayerPhysicsRegionLocal));
+            FieldInfo physicsParentField = PatchUtils.Field(typeof(PlayerControllerB), "physicsParent");
+            MethodInfo tryRemovePlayerPhysicsRegionLocalMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryRemovePlayerPhysicsRegionLocal));
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldnull),
-                new PatchUtils.OpcodeMatch(OpCodes.Stfld, field1),
+                new PatchUtils.OpcodeMatch(OpCodes.Stfld, physicsParentField),
             };
 
             int matchIndex = PatchUtils.LocateCodeSegment(0, matcher, matchItem);
@@ -224,7 +223,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Call, method1),
+                new CodeInstruction(OpCodes.Call, tryRemovePlayerPhysicsRegionLocalMethod),
             };
             // Clears the region just before physicsParent is set to null on death.
             matcher.InsertRange(matchIndex, injectingInstructions);
@@ -240,13 +239,13 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'RemovePlayerPhysicsParentClientRpc' for 'PlayerControllerB'");
 
-            FieldInfo field1 = PatchUtils.Field(typeof(PlayerControllerB), "isPlayerDead");
-            MethodInfo method1 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryRemovePlayerPhysicsRegionLocal));
+            FieldInfo isPlayerDeadField = PatchUtils.Field(typeof(PlayerControllerB), "isPlayerDead");
+            MethodInfo tryRemovePlayerPhysicsRegionLocalMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryRemovePlayerPhysicsRegionLocal));
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field1),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, isPlayerDeadField),
                 new PatchUtils.OpcodeMatch(OpCodes.Brfalse),
             };
 
@@ -266,7 +265,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0).WithLabels(matchLabels),
-                new CodeInstruction(OpCodes.Call, method1),
+                new CodeInstruction(OpCodes.Call, tryRemovePlayerPhysicsRegionLocalMethod),
             };
             matcher.InsertRange(matchIndex, injectingInstructions);
 
@@ -296,13 +295,13 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'UpdatePlayerPhysicsParentLocal' for 'PlayerControllerB'");
 
-            FieldInfo field1 = PatchUtils.Field(typeof(PlayerControllerB), "isPlayerDead");
-            MethodInfo method1 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryUpdatePhysicsRegionLocal));
+            FieldInfo isPlayerDeadField = PatchUtils.Field(typeof(PlayerControllerB), "isPlayerDead");
+            MethodInfo tryUpdatePhysicsRegionLocalMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TryUpdatePhysicsRegionLocal));
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field1),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, isPlayerDeadField),
                 new PatchUtils.OpcodeMatch(OpCodes.Brfalse),
             };
 
@@ -318,7 +317,7 @@ namespace RalreTix.Patches
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
                 new CodeInstruction(OpCodes.Ldarg_2),
-                new CodeInstruction(OpCodes.Call, method1),
+                new CodeInstruction(OpCodes.Call, tryUpdatePhysicsRegionLocalMethod),
             };
             // Ldarg_2 is the original method's second declared parameter (argument 0 is this). It
             // is passed as isOverride, so it has to be a bool.
@@ -335,14 +334,14 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'LateUpdate' for 'PlayerControllerB'");
 
-            FieldInfo field1 = PatchUtils.Field(typeof(PlayerControllerB), "physicsParent");
-            FieldInfo field2 = PatchUtils.Field(typeof(PlayerControllerB), "overridePhysicsParent");
+            FieldInfo physicsParentField = PatchUtils.Field(typeof(PlayerControllerB), "physicsParent");
+            FieldInfo overridePhysicsParentField = PatchUtils.Field(typeof(PlayerControllerB), "overridePhysicsParent");
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldloc_1),
-                new PatchUtils.OpcodeMatch(OpCodes.Stfld, field1),
+                new PatchUtils.OpcodeMatch(OpCodes.Stfld, physicsParentField),
             };
 
             int matchIndex = PatchUtils.LocateCodeSegment(0, matcher, matchItem);
@@ -361,10 +360,10 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Ldfld, field2),
+                new CodeInstruction(OpCodes.Ldfld, overridePhysicsParentField),
                 new CodeInstruction(OpCodes.Brfalse_S, label),
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Ldfld, field2),
+                new CodeInstruction(OpCodes.Ldfld, overridePhysicsParentField),
                 new CodeInstruction(OpCodes.Stloc_1),
             };
             matcher.InsertRange(matchIndex, injectingInstructions);
@@ -380,15 +379,15 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'LateUpdate' for 'PlayerControllerB'");
 
-            FieldInfo field1 = PatchUtils.Field(typeof(PlayerControllerB), "playersManager");
-            FieldInfo field2 = PatchUtils.Field(typeof(StartOfRound), "overrideSpectateCamera");
-            MethodInfo method1 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TrySetPlayerBodyTransform));
+            FieldInfo playersManagerField = PatchUtils.Field(typeof(PlayerControllerB), "playersManager");
+            FieldInfo overrideSpectateCameraField = PatchUtils.Field(typeof(StartOfRound), "overrideSpectateCamera");
+            MethodInfo trySetPlayerBodyTransformMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.TrySetPlayerBodyTransform));
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field1),
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field2),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, playersManagerField),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, overrideSpectateCameraField),
             };
 
             int matchIndex = PatchUtils.LocateCodeSegment(0, matcher, matchItem);
@@ -402,7 +401,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Call, method1),
+                new CodeInstruction(OpCodes.Call, trySetPlayerBodyTransformMethod),
             };
             // Runs before the overrideSpectateCamera check, so the pose is written before the rest
             // of that part of LateUpdate.
@@ -445,10 +444,10 @@ namespace RalreTix.Patches
             if (player.overridePhysicsParent == null)
                 return;
 
-            if (!player.overridePhysicsParent.TryGetComponent(out VehicleManager componentInParent))
+            if (!player.overridePhysicsParent.TryGetComponent(out VehicleManager vehicleManager))
                 return;
 
-            playerManager.CurrentPlayerPhysicsRegion = componentInParent.physicsRegion;
+            playerManager.CurrentPlayerPhysicsRegion = vehicleManager.physicsRegion;
         }
 
         internal static void TrySetPlayerPhysicsRegion(PlayerControllerB player)
@@ -459,10 +458,10 @@ namespace RalreTix.Patches
             if (player.physicsParent == null)
                 return;
 
-            if (!player.physicsParent.TryGetComponent(out VehicleManager componentInParent))
+            if (!player.physicsParent.TryGetComponent(out VehicleManager vehicleManager))
                 return;
 
-            playerManager.CurrentPlayerPhysicsRegion = componentInParent.physicsRegion;
+            playerManager.CurrentPlayerPhysicsRegion = vehicleManager.physicsRegion;
         }
 
         /// <summary>
@@ -478,10 +477,10 @@ namespace RalreTix.Patches
             if (parentTransform == null)
                 return;
 
-            if (!parentTransform.TryGetComponent(out VehicleManager componentInParent))
+            if (!parentTransform.TryGetComponent(out VehicleManager vehicleManager))
                 return;
 
-            playerManager.CurrentPlayerPhysicsRegion = componentInParent.physicsRegion;
+            playerManager.CurrentPlayerPhysicsRegion = vehicleManager.physicsRegion;
         }
 
         [HarmonyPatch(typeof(PlayerControllerB), nameof(PlayerControllerB.LateUpdate))]
@@ -523,20 +522,20 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'Update' for 'PlayerControllerB'");
 
-            MethodInfo method1 = PatchUtils.Method(typeof(Component), "get_transform");
-            MethodInfo method2 = PatchUtils.Method(typeof(Transform), "get_localEulerAngles");
-            MethodInfo method3 = PatchUtils.Method(typeof(Transform), "set_localEulerAngles");
-            FieldInfo field1 = PatchUtils.Field(typeof(PlayerControllerB), "isClimbingLadder");
-            FieldInfo field2 = PatchUtils.Field(typeof(PlayerControllerB), "disableSyncInAnimation");
-            FieldInfo field3 = PatchUtils.Field(typeof(PlayerControllerB), "inVehicleAnimation");
-            FieldInfo field4 = PatchUtils.Field(typeof(PlayerControllerB), "inSpecialInteractAnimation");
-            FieldInfo field5 = PatchUtils.Field(typeof(PlayerControllerB), "targetYRot");
-            MethodInfo method4 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.UseGlobalEulerAnglesRot));
+            MethodInfo getTransformMethod = PatchUtils.Method(typeof(Component), "get_transform");
+            MethodInfo getLocalEulerAnglesMethod = PatchUtils.Method(typeof(Transform), "get_localEulerAngles");
+            MethodInfo setLocalEulerAnglesMethod = PatchUtils.Method(typeof(Transform), "set_localEulerAngles");
+            FieldInfo isClimbingLadderField = PatchUtils.Field(typeof(PlayerControllerB), "isClimbingLadder");
+            FieldInfo disableSyncInAnimationField = PatchUtils.Field(typeof(PlayerControllerB), "disableSyncInAnimation");
+            FieldInfo inVehicleAnimationField = PatchUtils.Field(typeof(PlayerControllerB), "inVehicleAnimation");
+            FieldInfo inSpecialInteractAnimationField = PatchUtils.Field(typeof(PlayerControllerB), "inSpecialInteractAnimation");
+            FieldInfo targetYRotField = PatchUtils.Field(typeof(PlayerControllerB), "targetYRot");
+            MethodInfo useGlobalEulerAnglesRotMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.UseGlobalEulerAnglesRot));
 
             List<PatchUtils.OpcodeMatch> matchItem1 = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field1),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, isClimbingLadderField),
                 new PatchUtils.OpcodeMatch(OpCodes.Brtrue),
             };
 
@@ -550,8 +549,8 @@ namespace RalreTix.Patches
             List<PatchUtils.OpcodeMatch> matchItem1_2 = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Call, method1),
-                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, method2),
+                new PatchUtils.OpcodeMatch(OpCodes.Call, getTransformMethod),
+                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, getLocalEulerAnglesMethod),
                 new PatchUtils.OpcodeMatch(OpCodes.Stloc_S),
             };
 
@@ -567,9 +566,9 @@ namespace RalreTix.Patches
             List<PatchUtils.OpcodeMatch> matchItem1_3 = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Call, method1),
+                new PatchUtils.OpcodeMatch(OpCodes.Call, getTransformMethod),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldloc_S),
-                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, method3),
+                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, setLocalEulerAnglesMethod),
             };
 
             int matchIndex1_3 = PatchUtils.LocateCodeSegment(matchIndex1_2 + 1, matcher, matchItem1_3);
@@ -591,7 +590,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructionsInitial = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Call, method4),
+                new CodeInstruction(OpCodes.Call, useGlobalEulerAnglesRotMethod),
                 new CodeInstruction(OpCodes.Brtrue, label1End),
             };
             matcher.InsertRange(matchIndex1_2, injectingInstructionsInitial);
@@ -599,17 +598,17 @@ namespace RalreTix.Patches
             List<PatchUtils.OpcodeMatch> matchItem2 = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Call, method1),
+                new PatchUtils.OpcodeMatch(OpCodes.Call, getTransformMethod),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Call, method1),
-                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, method2),
+                new PatchUtils.OpcodeMatch(OpCodes.Call, getTransformMethod),
+                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, getLocalEulerAnglesMethod),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldfld),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Call, method1),
-                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, method2),
+                new PatchUtils.OpcodeMatch(OpCodes.Call, getTransformMethod),
+                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, getLocalEulerAnglesMethod),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldfld),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field5),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, targetYRotField),
             };
 
             // Searched after the first insertion. Starting just past matchIndex1_2 is enough
@@ -625,7 +624,7 @@ namespace RalreTix.Patches
             List<PatchUtils.OpcodeMatch> matchItem3 = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field5),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, targetYRotField),
             };
 
             // targetYRot is looked up from the start of the second block, so the end match below
@@ -640,9 +639,9 @@ namespace RalreTix.Patches
             List<PatchUtils.OpcodeMatch> matchItem4 = new List<PatchUtils.OpcodeMatch>
             {
                 new PatchUtils.OpcodeMatch(OpCodes.Ldarg_0),
-                new PatchUtils.OpcodeMatch(OpCodes.Call, method1),
+                new PatchUtils.OpcodeMatch(OpCodes.Call, getTransformMethod),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldloc_S),
-                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, method3),
+                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, setLocalEulerAnglesMethod),
             };
 
             int matchIndex4 = PatchUtils.LocateCodeSegment(matchIndex3, matcher, matchItem4);
@@ -661,7 +660,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructionsInitial2 = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Call, method4),
+                new CodeInstruction(OpCodes.Call, useGlobalEulerAnglesRotMethod),
                 new CodeInstruction(OpCodes.Brtrue, label2End),
             };
             matcher.InsertRange(matchIndex2, injectingInstructionsInitial2);
@@ -700,10 +699,10 @@ namespace RalreTix.Patches
             {
                 // The local player's yaw is left alone and only tilt is removed: 15 * (1/60) =
                 // 0.25 per frame at 60 fps.
-                Vector3 eulerAngles2 = player.transform.eulerAngles;
-                eulerAngles2.x = Mathf.LerpAngle(eulerAngles2.x, 0f, 15f * Time.deltaTime);
-                eulerAngles2.z = Mathf.LerpAngle(eulerAngles2.z, 0f, 15f * Time.deltaTime);
-                player.transform.eulerAngles = eulerAngles2;
+                Vector3 eulerAngles = player.transform.eulerAngles;
+                eulerAngles.x = Mathf.LerpAngle(eulerAngles.x, 0f, 15f * Time.deltaTime);
+                eulerAngles.z = Mathf.LerpAngle(eulerAngles.z, 0f, 15f * Time.deltaTime);
+                player.transform.eulerAngles = eulerAngles;
             }
 
             return true;
@@ -784,16 +783,16 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'Crouch' for 'PlayerControllerB'");
 
-            FieldInfo field1 = PatchUtils.Field(typeof(PlayerControllerB), "playersManager");
-            FieldInfo field2 = PatchUtils.Field(typeof(StartOfRound), "collidersAndRoomMask");
+            FieldInfo playersManagerField = PatchUtils.Field(typeof(PlayerControllerB), "playersManager");
+            FieldInfo collidersAndRoomMaskField = PatchUtils.Field(typeof(StartOfRound), "collidersAndRoomMask");
             // Raycast mask that replaces StartOfRound.collidersAndRoomMask for the crouch ceiling
             // check.
-            int num1 = 1107302656;
+            int raycastMask = 1107302656;
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field1),
-                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, field2),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, playersManagerField),
+                new PatchUtils.OpcodeMatch(OpCodes.Ldfld, collidersAndRoomMaskField),
             };
 
             int matchIndex = PatchUtils.LocateCodeSegment(0, matcher, matchItem);
@@ -809,7 +808,7 @@ namespace RalreTix.Patches
             List<CodeInstruction> injectingInstructions = new List<CodeInstruction>
             {
                 new CodeInstruction(OpCodes.Pop),
-                new CodeInstruction(OpCodes.Ldc_I4, num1),
+                new CodeInstruction(OpCodes.Ldc_I4, raycastMask),
             };
             matcher.InsertRange(matchIndex, injectingInstructions);
 
@@ -832,17 +831,17 @@ namespace RalreTix.Patches
 
             Plugin.LogDebug("Attempting to transpile 'SetHoverTipAndCurrentInteractTrigger' for 'PlayerControllerB'");
 
-            MethodInfo method1 = PatchUtils.Method(typeof(GameObject), "get_layer");
+            MethodInfo getLayerMethod = PatchUtils.Method(typeof(GameObject), "get_layer");
 
             List<PatchUtils.OpcodeMatch> matchItem = new List<PatchUtils.OpcodeMatch>
             {
-                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, method1),
+                new PatchUtils.OpcodeMatch(OpCodes.Callvirt, getLayerMethod),
                 new PatchUtils.OpcodeMatch(OpCodes.Ldc_I4_S, 30),
                 new PatchUtils.OpcodeMatch(OpCodes.Beq),
             };
 
-            int matchIndex3 = PatchUtils.LocateCodeSegment(0, matcher, matchItem);
-            if (matchIndex3 == -1)
+            int matchIndex = PatchUtils.LocateCodeSegment(0, matcher, matchItem);
+            if (matchIndex == -1)
             {
                 Plugin.LogError("Could not transpile 'SetHoverTipAndCurrentInteractTrigger' on 'PlayerControllerB.SetHoverTipAndCurrentInteractTrigger'!");
                 return matcher;
@@ -850,19 +849,19 @@ namespace RalreTix.Patches
 
             // The Beq target is where the original goes when the layer is 30. Reusing it sends a
             // failed ValidRayHit down the same path.
-            object jumpLabel = matcher[matchIndex3 + 2].operand;
+            object jumpLabel = matcher[matchIndex + 2].operand;
 
-            matchIndex3 += 3; // Place ourselves after layer 30 check
+            matchIndex += 3; // Place ourselves after layer 30 check
 
-            MethodInfo method2 = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.ValidRayHit));
+            MethodInfo validRayHitMethod = PatchUtils.Method(typeof(PlayerControllerBPatches), nameof(PlayerControllerBPatches.ValidRayHit));
 
-            List<CodeInstruction> injectingInstructions3 = new List<CodeInstruction>
+            List<CodeInstruction> injectingInstructions = new List<CodeInstruction>
             {
-                new CodeInstruction(OpCodes.Ldarg_0),               // this
-                new CodeInstruction(OpCodes.Call, method2),         // ValidRayHit(this)
-                new CodeInstruction(OpCodes.Brfalse, jumpLabel),    // if (!ValidRayHit(this))
+                new CodeInstruction(OpCodes.Ldarg_0),                   // this
+                new CodeInstruction(OpCodes.Call, validRayHitMethod),   // ValidRayHit(this)
+                new CodeInstruction(OpCodes.Brfalse, jumpLabel),        // if (!ValidRayHit(this))
             };
-            matcher.InsertRange(matchIndex3, injectingInstructions3);
+            matcher.InsertRange(matchIndex, injectingInstructions);
 
             return matcher;
         }

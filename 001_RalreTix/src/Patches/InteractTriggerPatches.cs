@@ -31,7 +31,7 @@ public static class InteractTriggerPatches
 
         Plugin.LogDebug("Attempting to transpile 'Interact' for 'InteractTrigger'");
 
-        MethodInfo miCancelSpecialTriggerAnimationsWithPlayer = PatchUtils.Method(typeof(PlayerControllerB), "ResetFallGravity");
+        MethodInfo miResetFallGravity = PatchUtils.Method(typeof(PlayerControllerB), "ResetFallGravity");
         MethodInfo miTryGetVehicleSeatAnimator = typeof(Component)
             .GetMethod(nameof(Component.TryGetComponent), 1, [Type.MakeGenericMethodParameter(0).MakeByRefType()])
             .MakeGenericMethod(typeof(VehicleSeatAnimator));
@@ -41,7 +41,7 @@ public static class InteractTriggerPatches
 
         List<PatchUtils.OpcodeMatch> matches =
         [
-            new(OpCodes.Callvirt, miCancelSpecialTriggerAnimationsWithPlayer),
+            new(OpCodes.Callvirt, miResetFallGravity),
         ];
 
         int insertIndex = PatchUtils.LocateCodeSegment(0, code, matches);
@@ -55,7 +55,7 @@ public static class InteractTriggerPatches
         insertIndex += 1;
 
         LocalBuilder vehicleAnimator = generator.DeclareLocal(typeof(VehicleSeatAnimator));
-        Label lSetInteractedFrame = generator.DefineLabel();
+        Label lAlreadyInteracted = generator.DefineLabel();
         Label lInvoke = generator.DefineLabel();
         // The old instruction at the insert point keeps the label, so a trigger without a seat
         // animator branches past the inserted block and Interact carries on unchanged.
@@ -79,7 +79,7 @@ public static class InteractTriggerPatches
             new(OpCodes.Callvirt, miTryGetVehicleSeatAnimator),
             new(OpCodes.Brfalse_S, lInvoke),
             new(OpCodes.Ldsfld, fiInteractedLastFrame),
-            new(OpCodes.Brtrue_S, lSetInteractedFrame),
+            new(OpCodes.Brtrue_S, lAlreadyInteracted),
             new(OpCodes.Ldc_I4_1), // true
             new(OpCodes.Stsfld, fiInteractedLastFrame),
             new(OpCodes.Ldarg_0), // this
@@ -87,7 +87,7 @@ public static class InteractTriggerPatches
             new(OpCodes.Ldnull),
             new(OpCodes.Callvirt, miInvokeOnInteractEarly),
             new(OpCodes.Ret),
-            new(OpCodes.Ret) { labels = { lSetInteractedFrame } },
+            new(OpCodes.Ret) { labels = { lAlreadyInteracted } },
         ]);
 
         return code;
@@ -182,7 +182,7 @@ public static class InteractTriggerPatches
         Plugin.LogDebug("Attempting to transpile 'StopSpecialAnimation' for 'InteractTrigger'");
 
         MethodInfo miGetComponent = PatchUtils.Method(typeof(Component), "GetComponent", null, [typeof(PlayerControllerB)]);
-        MethodInfo miStopSpecialTriggerAnimationsCoroutine = PatchUtils.Method(typeof(InteractTriggerPatches), nameof(StopSpecialAnimationCoroutine));
+        MethodInfo miStopSpecialAnimationCoroutine = PatchUtils.Method(typeof(InteractTriggerPatches), nameof(StopSpecialAnimationCoroutine));
         MethodInfo miOnStopInteractTriggerSpecialAnimation = PatchUtils.Method(typeof(InteractTriggerPatches), nameof(OnStopInteractTriggerSpecialAnimation));
 
         List<PatchUtils.OpcodeMatch> matches =
@@ -205,10 +205,10 @@ public static class InteractTriggerPatches
 
         code.InsertRange(insertIndex,
         [
-            // StopSpecialTriggerAnimationCoroutine(this, playerControllerB);
+            // StopSpecialAnimationCoroutine(this, playerControllerB);
             new(OpCodes.Ldarg_0),
             new(OpCodes.Ldloc_0),
-            new(OpCodes.Call, miStopSpecialTriggerAnimationsCoroutine),
+            new(OpCodes.Call, miStopSpecialAnimationCoroutine),
         ]);
 
         MethodInfo miSetControlTipsForItem = PatchUtils.Method(typeof(GrabbableObject), nameof(GrabbableObject.SetControlTipsForItem));

@@ -135,7 +135,7 @@ public class RoundTests : IDisposable
 
         Assert.Same(trigger.gameObject, Ref("magnetLever").GetValue(null));
         Assert.Same(trigger, Ref("magnetTrigger").GetValue(null));
-        Assert.Same(At(Acid + "StormyRainParticleContainer/HurtZone"), JLLCompatibility.acidRainTriggerObgj);
+        Assert.Same(At(Acid + "StormyRainParticleContainer/HurtZone"), JLLCompatibility.acidRainTriggerObj);
         Assert.All(systems, system => Assert.True(system.collision is { enabled: true, collidesWith.value: 1 | 1 << 30, lifetimeLoss: 1f } && system.trigger is
             { enabled: true, colliderQueryMode: ParticleSystemColliderQueryMode.Disabled, enter: Kill, exit: Kill, inside: Kill }));
 

@@ -22,7 +22,7 @@ namespace RalreTix.Compatibility
 	/// </summary>
 	public static class JLLCompatibility
 	{
-		public static GameObject acidRainTriggerObgj = null;
+		public static GameObject acidRainTriggerObj = null;
 
 		/// <summary>
 		/// Add a condition that players in weather regions shouldn't be blown by fans.
@@ -79,7 +79,7 @@ namespace RalreTix.Compatibility
 			if (!hurtObject.TryGetComponent<DamageTrigger>(out _))
 				return;
 
-			acidRainTriggerObgj = hurtObject;
+			acidRainTriggerObj = hurtObject;
 		}
 
 		[HarmonyPatch(typeof(DamageTrigger), "DamagePlayer")]
@@ -88,7 +88,7 @@ namespace RalreTix.Compatibility
 		{
 			// Only the remembered acid rain trigger is skipped, and only for players in a zone;
 			// other triggers still do damage.
-			if (__instance.gameObject == acidRainTriggerObgj && IsPlayerInZone(player))
+			if (__instance.gameObject == acidRainTriggerObj && IsPlayerInZone(player))
 				return false;
 
 			return true;

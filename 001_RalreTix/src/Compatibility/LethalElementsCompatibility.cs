@@ -51,12 +51,12 @@ internal static partial class LethalElementsCompatibility
 		Plugin.LogDebug($"Attempting to transpile 'BlizzardWeather.Update'");
 
 		var instanceGet = AccessTools.PropertyGetter(typeof(GameNetworkManager), nameof(GameNetworkManager.Instance));
-		var localPlayerGet = Field(typeof(GameNetworkManager), nameof(GameNetworkManager.localPlayerController));
+		var localPlayerField = Field(typeof(GameNetworkManager), nameof(GameNetworkManager.localPlayerController));
 		var compatHandler = Method(typeof(LethalElementsCompatibility), nameof(CheckAndSetIsWindAllowedForZone));
 
 		List<OpcodeMatch> matches = new List<OpcodeMatch> {
 			new OpcodeMatch(OpCodes.Call, instanceGet),
-			new OpcodeMatch(OpCodes.Ldfld, localPlayerGet),
+			new OpcodeMatch(OpCodes.Ldfld, localPlayerField),
 			new OpcodeMatch(OpCodes.Stloc_0)
 		};
 
@@ -69,20 +69,20 @@ internal static partial class LethalElementsCompatibility
 			return code;
 		}
 
-		Label jumpOverNotPlayerIBlizzard = generator.DefineLabel();
+		Label jumpToOriginal = generator.DefineLabel();
 
 		// var localPlayer = GameNetworkManager.Instance.localPlayerController;
 		// if (CheckAndSetIsWindAllowedForZone(this, localPlayer))
 		//		return;
 
-		code[start + matches.Count].labels.Add(jumpOverNotPlayerIBlizzard);
+		code[start + matches.Count].labels.Add(jumpToOriginal);
 		// When the handler returns true, Update returns early, so the original wind and zone code
 		// never runs for players in a physics region.
 		code.InsertRange(start + matches.Count, new[] {
 			new CodeInstruction(OpCodes.Ldarg_0), // Load local instance
 			new CodeInstruction(OpCodes.Ldloc_0), // Load local player, we can bypass the above check and do it as a single call
 			new CodeInstruction(OpCodes.Call, compatHandler), // Run CheckAndSetIsWindAllowedForZone(this, localPlayer)
-			new CodeInstruction(OpCodes.Brfalse, jumpOverNotPlayerIBlizzard), // If false, jump to original
+			new CodeInstruction(OpCodes.Brfalse, jumpToOriginal), // If false, jump to original
 			new CodeInstruction(OpCodes.Ret) // Else return
 		});
 

@@ -86,7 +86,7 @@ internal static partial class LethalElementsCompatibility
 		Plugin.LogDebug($"Attempting to transpile 'HeatStrokePatchLatePostfix' for 'HeatwavePatches'");
 
 		var isInHeatZoneField = Field(typeof(PlayerEffectsManager), nameof(PlayerEffectsManager.isInHeatZone));
-		var mapTile = Method(typeof(LethalElementsCompatibility), nameof(CheckConditionsForAndSetOverheating));
+		var checkConditionsForAndSetOverheatingMethod = Method(typeof(LethalElementsCompatibility), nameof(CheckConditionsForAndSetOverheating));
 
 		List<OpcodeMatch> matches = new List<OpcodeMatch> {
 			new OpcodeMatch(OpCodes.Ldsfld, isInHeatZoneField),
@@ -106,7 +106,7 @@ internal static partial class LethalElementsCompatibility
 
 		code.InsertRange(start, new[] {
 			new CodeInstruction(OpCodes.Ldarg_0).WithLabels(labels),
-			new CodeInstruction(OpCodes.Call, mapTile)
+			new CodeInstruction(OpCodes.Call, checkConditionsForAndSetOverheatingMethod)
 		});
 
 

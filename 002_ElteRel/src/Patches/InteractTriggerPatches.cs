@@ -20,9 +20,9 @@ namespace ElteRel.Patches
             List<CodeInstruction> code = new List<CodeInstruction>(instructions);
             Plugin.LogDebug($"Attempting to transpile 'StopSpecialAnimation' for 'InteractTrigger'");
 
-            MethodInfo instance = PatchUtils.Method(typeof(HUDManager), "get_Instance");
+            MethodInfo getInstance = PatchUtils.Method(typeof(HUDManager), "get_Instance");
             FieldInfo isHoldingObject = PatchUtils.Field(typeof(PlayerControllerB), "isHoldingObject");
-            MethodInfo ClearControlTips = PatchUtils.Method(typeof(HUDManager), "ClearControlTips");
+            MethodInfo clearControlTips = PatchUtils.Method(typeof(HUDManager), "ClearControlTips");
 
             // Matches the start of the "isHoldingObject" check on local 0. The tips are cleared
             // just before it.
@@ -43,8 +43,8 @@ namespace ElteRel.Patches
             // inserted call.
             code.InsertRange(idx, new CodeInstruction[]
             {
-                new CodeInstruction(OpCodes.Call, instance),
-                new CodeInstruction(OpCodes.Callvirt, ClearControlTips)
+                new CodeInstruction(OpCodes.Call, getInstance),
+                new CodeInstruction(OpCodes.Callvirt, clearControlTips)
             });
 
             return code;
@@ -59,7 +59,7 @@ namespace ElteRel.Patches
 
             FieldInfo allPlayerScripts = PatchUtils.Field(typeof(StartOfRound), "allPlayerScripts");
             FieldInfo inVehicleAnimation = PatchUtils.Field(typeof(PlayerControllerB), "inVehicleAnimation");
-            MethodInfo ClearPlayerOverrideOnInteractTrigger = PatchUtils.Method(typeof(InteractTriggerPatches), "ClearPlayerOverrideOnInteractTrigger");
+            MethodInfo clearPlayerOverrideOnInteractTrigger = PatchUtils.Method(typeof(InteractTriggerPatches), "ClearPlayerOverrideOnInteractTrigger");
 
             // Only the first store to inVehicleAnimation is matched.
             List<PatchUtils.OpcodeMatch> match = new List<PatchUtils.OpcodeMatch>()
@@ -80,7 +80,7 @@ namespace ElteRel.Patches
             {
                 new CodeInstruction(OpCodes.Ldarg_0, null),
                 new CodeInstruction(OpCodes.Ldarg_1, null),
-                new CodeInstruction(OpCodes.Call, ClearPlayerOverrideOnInteractTrigger)
+                new CodeInstruction(OpCodes.Call, clearPlayerOverrideOnInteractTrigger)
             });
 
             return code;
@@ -132,7 +132,7 @@ namespace ElteRel.Patches
             Plugin.LogDebug("Attempting to transpile 'UpdateUsedByPlayerClientRpc' for 'InteractTrigger'");
 
             FieldInfo onInteractEarlyOtherClients = PatchUtils.Field(typeof(InteractTrigger), "onInteractEarlyOtherClients");
-            MethodInfo SetPlayerInSpecialAnimationTrigger = PatchUtils.Method(typeof(InteractTriggerPatches), "SetPlayerInSpecialAnimationTrigger");
+            MethodInfo setPlayerInSpecialAnimationTrigger = PatchUtils.Method(typeof(InteractTriggerPatches), "SetPlayerInSpecialAnimationTrigger");
 
             // Matches the start of the code that invokes onInteractEarlyOtherClients.
             List<PatchUtils.OpcodeMatch> match = new List<PatchUtils.OpcodeMatch>()
@@ -154,7 +154,7 @@ namespace ElteRel.Patches
             {
                 new CodeInstruction(OpCodes.Ldarg_0, null),
                 new CodeInstruction(OpCodes.Ldarg_1, null),
-                new CodeInstruction(OpCodes.Call, SetPlayerInSpecialAnimationTrigger),
+                new CodeInstruction(OpCodes.Call, setPlayerInSpecialAnimationTrigger),
                 new CodeInstruction(OpCodes.Ret, null)
             });
 

@@ -73,8 +73,8 @@ namespace ElteRel.Patches
 			// first instruction, which ends up just after the inserted guard. If it were attached
 			// after the insert, the branch would point at the guard itself. codes[0] also assumes
 			// the original body has at least one instruction.
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			// Brtrue jumps into the untouched original body when the check passes. Otherwise Ret
 			// leaves immediately. A bare Ret with an empty stack is only valid because the patched
 			// method returns nothing.
@@ -88,7 +88,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -122,8 +122,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			// Here the second argument is a literal null rather than a field. With checkArray set
 			// to true, that slot is never read.
 			codes.InsertRange(0, new[]
@@ -136,7 +136,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldfld, fInfoAudioClipArray),
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -170,8 +170,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -182,7 +182,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldfld, fInfoAudioClipArray),
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -215,8 +215,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -227,7 +227,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -259,8 +259,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -271,7 +271,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -304,8 +304,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -316,7 +316,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -348,8 +348,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -360,7 +360,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -394,8 +394,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -406,7 +406,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -439,8 +439,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -451,7 +451,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -487,8 +487,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			// audioToPlay is loaded twice. The first load becomes the audio argument. The second
 			// load is consumed by get_clip, which leaves the clip on the stack as the audioToPlay
 			// argument.
@@ -503,7 +503,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -536,8 +536,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -549,7 +549,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -582,8 +582,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -595,7 +595,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 
@@ -628,8 +628,8 @@ namespace ElteRel.Patches
 				nameof(PlayAudioAnimationEventPatches.ShouldPlayAudio)
 			);
 
-			Label returnLabel = generator.DefineLabel();
-			codes[0].labels.Add(returnLabel);
+			Label continueLabel = generator.DefineLabel();
+			codes[0].labels.Add(continueLabel);
 			codes.InsertRange(0, new[]
 			{
 				new CodeInstruction(OpCodes.Ldarg_0),
@@ -641,7 +641,7 @@ namespace ElteRel.Patches
 				new CodeInstruction(OpCodes.Ldnull),	// audioArray = null
 				new CodeInstruction(OpCodes.Call, mInfoShouldPlayAudio),
 
-				new CodeInstruction(OpCodes.Brtrue, returnLabel),
+				new CodeInstruction(OpCodes.Brtrue, continueLabel),
 				new CodeInstruction(OpCodes.Ret),
 			});
 

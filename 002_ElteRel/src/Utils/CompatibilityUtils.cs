@@ -1,6 +1,6 @@
 using BepInEx.Bootstrap;
 using HarmonyLib;
-using ElteRel.Patches.Compatiblity;
+using ElteRel.Patches.Compatibility;
 using ElteRel.UnPatches;
 
 namespace ElteRel.Utils

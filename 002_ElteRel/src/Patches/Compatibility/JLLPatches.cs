@@ -1,4 +1,4 @@
-namespace ElteRel.Patches.Compatiblity
+namespace ElteRel.Patches.Compatibility
 {
     /// <summary>
     /// Holds no patches; CompatibilityUtils still passes it to PatchAll when JLL is present and

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Issue 9's jobs: RalreTix's patches of JLL, LethalElements and ImmersiveVisor, in the booted host.</summary>
+/// <summary>RalreTix's patches of JLL, LethalElements and ImmersiveVisor, in the booted host.</summary>
 [Collection(HostCollection.Name)]
 public class CompatibilityTests : IDisposable
 {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Issue 10: ElteRel's audio-event guards, its fixes when RalreTix is absent, and CruiserImproved's postfix.</summary>
+/// <summary>ElteRel's audio-event guards, its fixes when RalreTix is absent, and CruiserImproved's postfix.</summary>
 [Collection(HostCollection.Name)]
 public class ElteRelTests
 {

@@ -31,7 +31,7 @@ public static class Rider
     }
 }
 
-/// <summary>Issue 7's jobs: enemies and landmine blasts leave players whom their vehicle protects alone.</summary>
+/// <summary>Enemies and landmine blasts leave players whom their vehicle protects alone.</summary>
 [Collection(HostCollection.Name)]
 public class EnemyTests : IDisposable
 {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Issue 2's jobs: each through the example, run as a child process on a prepared game folder, and its log.</summary>
+/// <summary>Loading the plug-ins, each case through the example, run as a child process on a prepared game folder, and its log.</summary>
 public class LoadingTests
 {
     private const string DebugOn = "[Debug]\nDebug-Logging = true\n";

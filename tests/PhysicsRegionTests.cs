@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Issue 5's jobs: players tied to a vehicle's physics region and zones, their rotation, pose and shelter.</summary>
+/// <summary>Players tied to a vehicle's physics region and zones, their rotation, pose and shelter.</summary>
 [Collection(HostCollection.Name)]
 public class PhysicsRegionTests(HostFixture host) : System.IDisposable
 {

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Issue 8's jobs: the round's start, end and level loading, the ship and weather, audio, crouching and hover tips.</summary>
+/// <summary>The round's start, end and level loading, the ship and weather, audio, crouching and hover tips.</summary>
 [Collection(HostCollection.Name)]
 public class RoundTests : IDisposable
 {

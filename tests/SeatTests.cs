@@ -18,7 +18,7 @@ using Param = UnityEngine.AnimatorControllerParameter;
 
 namespace Tests;
 
-/// <summary>Issue 6's jobs: vehicle seats, animation sync, look input, the network handler and the vehicle library.</summary>
+/// <summary>Vehicle seats, animation sync, look input, the network handler and the vehicle library.</summary>
 [Collection(HostCollection.Name)]
 public class SeatTests : IDisposable
 {
